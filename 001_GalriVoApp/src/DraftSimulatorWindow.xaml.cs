@@ -65,7 +65,7 @@ public partial class DraftSimulatorWindow : Window
             role,
             Selected(AllySlots),
             Selected(EnemySlots),
-            MaximumRecommendations: 5));
+            Limit: 5));
 
         // The Breakdown groups terms into team, enemy and meta sums, with penalties shown negated
         // as risk; the format prints plain "0" for zero, e.g. 2.5 shows "+2.5".

@@ -138,13 +138,13 @@ public partial class MainWindow : Window
     {
         var snapshot = _runtime.License.Snapshot;
         LicenseBadgeText.Text = snapshot.StatusLabel;
-        // The badge colour goes gold for Pro, warning for Expired, Unverified or GracePeriod, and
+        // The badge colour goes gold for Pro, warning for Expired, Invalid or OfflineGrace, and
         // teal for every other state.
         LicenseBadgeText.Foreground = snapshot.IsPro
             ? (System.Windows.Media.Brush)FindResource("AccentGoldBrush")
             : snapshot.State is GalriVo.Licensing.LicenseState.Expired
-                or GalriVo.Licensing.LicenseState.Unverified
-                or GalriVo.Licensing.LicenseState.GracePeriod
+                or GalriVo.Licensing.LicenseState.Invalid
+                or GalriVo.Licensing.LicenseState.OfflineGrace
                 ? (System.Windows.Media.Brush)FindResource("WarningBrush")
                 : (System.Windows.Media.Brush)FindResource("AccentTealBrush");
         // Buy Pro is shown only when the player is not Pro and a checkout URL is configured. An
@@ -444,12 +444,12 @@ public partial class MainWindow : Window
             snapshot.OwnershipAvailable, snapshot.ContextConfidence,
             snapshot.KnownAllies, snapshot.KnownEnemies,
             snapshot.PatchVersion, snapshot.MetaSource,
-            snapshot.FocusedRecommendation, snapshot.FocusedIconUrl,
-            snapshot.ChampionIconUrls,
+            snapshot.FocusedRecommendation, snapshot.FocusedIconUrl ?? "",
+            snapshot.ChampionIconUrls ?? new Dictionary<int, string>(),
             snapshot.FocusedRunes, snapshot.FocusedRuneGrid, snapshot.FocusedSkills,
-            snapshot.FocusedSpells, snapshot.SpellPrimaryIconUrl, snapshot.SpellSecondaryIconUrl, snapshot.FocusedPlan,
-            snapshot.RoleConfidence, snapshot.RoleSource, snapshot.LocalChampionLocked,
-            snapshot.AuditIssues);
+            snapshot.FocusedSpells, snapshot.SpellPrimaryIconUrl ?? "", snapshot.SpellSecondaryIconUrl ?? "", snapshot.FocusedPlan,
+            snapshot.RoleConfidence, snapshot.RoleSource ?? "", snapshot.LocalChampionLocked,
+            snapshot.AuditIssues ?? []);
     }
 
     // Each handler names a single feedback kind and forwards the recommendation

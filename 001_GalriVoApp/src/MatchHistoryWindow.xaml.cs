@@ -280,7 +280,7 @@ public partial class MatchHistoryWindow : Window
         // is above its first. Other series always use the improving colour.
         var improving = !lowerIsBetter || values[^1].Value <= values[0].Value;
         var color = (Color)ColorConverter.ConvertFromString(improving ? "#58D6D9" : "#E0765C");
-        canvas.Children.Add(new Polyline { Points = points, Stroke = new SolidColorBrush(color), StrokeThickness = 2.5 });
+        canvas.Children.Add(new System.Windows.Shapes.Polyline { Points = points, Stroke = new SolidColorBrush(color), StrokeThickness = 2.5 });
         for (var index = 0; index < points.Count; index++)
         {
             var point = points[index];

@@ -10,7 +10,7 @@ public static class LeagueClientWindow
     public static nint Find() => Win32WindowLocator.Find(ScoreLeagueClientWindow);
 
     /// <summary>Resolves the League client window using the same preferred placement and foreground evidence as other overlay captures.</summary>
-    public static LeagueWindowSnapshot Snapshot(nint preferredHwnd = 0) =>
+    public static LeagueWindowSnapshot? Snapshot(nint preferredHwnd = 0) =>
         Win32WindowLocator.Snapshot(preferredHwnd, ScoreLeagueClientWindow);
 
     /// <summary>

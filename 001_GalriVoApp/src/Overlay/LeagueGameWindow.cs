@@ -10,7 +10,7 @@ public static class LeagueGameWindow
     public static nint Find() => Win32WindowLocator.Find(ScoreLeagueGameWindow);
 
     /// <summary>Resolves the League game window, preferring the given handle when it still qualifies.</summary>
-    public static LeagueWindowSnapshot Snapshot(nint preferredHwnd = 0) =>
+    public static LeagueWindowSnapshot? Snapshot(nint preferredHwnd = 0) =>
         Win32WindowLocator.Snapshot(preferredHwnd, ScoreLeagueGameWindow);
 
     /// <summary>

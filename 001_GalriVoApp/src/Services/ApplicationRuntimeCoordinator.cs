@@ -115,7 +115,7 @@ public sealed class ApplicationRuntimeCoordinator : IAsyncDisposable
 
             _draft = new ChampSelectPollingService(
                 new ChampionProfileRepository(champions), runeAdvisor: runeAdvisor,
-                runeIcons: runeIcons, spellIcons: spellIcons, license: License, gameMode: GameMode);
+                runeIconCatalog: runeIcons, spellIconCache: spellIcons, license: License, gameMode: GameMode);
             _draft.Waiting += ForwardWaiting;
             _draft.StatusChanged += ForwardStatus;
             _draft.ChampSelectUpdated += ForwardDraft;

@@ -53,9 +53,9 @@ public sealed class ChampSelectPollingService : IAsyncDisposable
     private readonly PregamePlanner _pregamePlanner = new();
     private readonly RoleResolver _roleResolver = new();
     /// <summary>
-    /// A new role proposal has to persist for 5 ticks before it replaces the committed one.
+    /// The role is a weighted vote over the last 5 resolutions, so one stray tick does not flip it.
     /// </summary>
-    private readonly RoleStabilizer _roleStabilizer = new(lockTicks: 5);
+    private readonly RoleStabilizer _roleStabilizer = new(windowSize: 5);
     private readonly RecommendationAuditor _recommendationAuditor = new();
     private readonly CancellationTokenSource _cts = new();
     private readonly PostGameHistoryStore _postGameHistory = new();
@@ -143,7 +143,7 @@ public sealed class ChampSelectPollingService : IAsyncDisposable
             _gameMode.Apply(detection);
         }
         catch (Exception error) when
-            (error is HttpRequestException or TaskCanceledException or System.Text.Json.JsonException)
+            (error is LeagueClientException or System.Text.Json.JsonException)
         {
             // Detection is best-effort observability: leaving the label on its
             // "waiting" state is strictly safer than guessing a mode, and the
@@ -183,7 +183,8 @@ public sealed class ChampSelectPollingService : IAsyncDisposable
                 StatusChanged?.Invoke(new RuntimeConnectionStatus(
                     RuntimeConnectionState.Connecting,
                     Strings.T("runtime.connecting"),
-                    Strings.T("runtime.readingClient")));
+                    Strings.T("runtime.readingClient"),
+                    CanRetry: false));
                 AppLog.Write(
                     $"ChampSelectPollingService: connected to League Client on port {connection.Port}.");
             }
@@ -250,7 +251,8 @@ public sealed class ChampSelectPollingService : IAsyncDisposable
                         StatusChanged?.Invoke(new RuntimeConnectionStatus(
                             RuntimeConnectionState.Online,
                             Strings.T("champSelectPolling.clientConnected"),
-                            hint));
+                            hint,
+                            CanRetry: false));
                         _lastPhase = phase;
                         _lastSignature = null;
                     }
@@ -557,8 +559,7 @@ public sealed class ChampSelectPollingService : IAsyncDisposable
         DraftRecommendationSections sections = DraftRecommendationBuilder.Build(
             new ChampionRecommender(_profiles, rolePoolNames, patchMeta, _patchVersion, context),
             role, alliedIds, enemyIds, bannedIds, teamChampions, _ownedChampionIds,
-            generalCount: 5, ownedCount: 5, lane: "",
-            activeAllyRole: "", currentChampionId: currentChampionId);
+            generalLimit: 5, ownedLimit: 5, focusedChampionId: currentChampionId);
         List<ChampionProfile> allyProfiles = alliedIds
             .Select(_profiles.GetById)
             .OfType<ChampionProfile>()
@@ -603,7 +604,7 @@ public sealed class ChampSelectPollingService : IAsyncDisposable
             ? null
             : RuneGridBuilder.Build(runeAdvice.Recommended, _runeIconCatalog);
         SkillRecommendation? skillAdvice = focusedName is not null && gate.Allows(Feature.EnhancedAdvice)
-            ? _skillOrderAdvisor.Recommend(focusedName, role)
+            ? _skillOrderAdvisor.Recommend(focusedName, role, championLevel: 1)
             : null;
         SummonerSpellRecommendation? spellAdvice = focusedName is not null && gate.Allows(Feature.EnhancedAdvice)
             ? _spellAdvisor.Recommend(focusedName, role, targetName)
@@ -617,11 +618,11 @@ public sealed class ChampSelectPollingService : IAsyncDisposable
         IEnumerable<string> currentRunes = runeAdvice is null ? [] :
         [
             runeAdvice.Recommended.Keystone,
-            runeAdvice.Recommended.PrimaryRunes.Tier1,
-            runeAdvice.Recommended.PrimaryRunes.Tier2,
-            runeAdvice.Recommended.PrimaryRunes.Tier3,
-            runeAdvice.Recommended.SecondaryRunes.Primary,
-            runeAdvice.Recommended.SecondaryRunes.Secondary
+            runeAdvice.Recommended.PrimaryRunes.Row1,
+            runeAdvice.Recommended.PrimaryRunes.Row2,
+            runeAdvice.Recommended.PrimaryRunes.Row3,
+            runeAdvice.Recommended.SecondaryRunes.FirstRow,
+            runeAdvice.Recommended.SecondaryRunes.SecondRow
         ];
         List<RecommendationIssue> qualityIssues = _recommendationAuditor
             .AuditRunes(currentRunes, _runeAdvisor.AvailableRuneNames)
@@ -650,17 +651,17 @@ public sealed class ChampSelectPollingService : IAsyncDisposable
             pregameAllyNames,
             enemyNames,
             roleDecision.Confidence,
-            expectedThreats: EstimateThreats(enemyIds));
+            threats: EstimateThreats(enemyIds));
         // Each ally pick carries its local-player flag; an unknown local
         // position falls back to the resolved role.
-        List<(string Role, string Champion, bool IsLocalPlayer)> allyPicks = data.Allies
+        List<(string Role, string ChampionName, bool IsLocalPlayer)> allyPicks = data.Allies
             .Select(p => (
                 Role: RoleInference.NormalizeRole(p.AssignedPosition) == "UNKNOWN" && p.CellId == data.LocalPlayerCellId ? role : RoleInference.NormalizeRole(p.AssignedPosition),
-                Champion: ChampionName(EffectiveChampionId(p, data)),
+                ChampionName: ChampionName(EffectiveChampionId(p, data)),
                 IsLocalPlayer: p.CellId == data.LocalPlayerCellId))
             .ToList();
 
-        List<(string Role, string Champion)> enemyPicks = data.Enemies
+        List<(string Role, string ChampionName)> enemyPicks = data.Enemies
             .Select(p => (RoleInference.NormalizeRole(p.AssignedPosition), ChampionName(EffectiveChampionId(p))))
             .ToList();
 
@@ -668,11 +669,11 @@ public sealed class ChampSelectPollingService : IAsyncDisposable
             Role: role,
             TimerPhase: data.TimerPhase,
             TimeLeftSeconds: data.TimeLeftMs / 1000.0,
-            AllyPicks: allyPicks,
-            EnemyPicks: enemyPicks,
+            Allies: allyPicks,
+            Enemies: enemyPicks,
             Needs: sections.Needs,
             Recommendations: sections.General,
-            Owned: sections.Owned,
+            OwnedRecommendations: sections.Owned,
             BanRecommendations: banRecommendations,
             Alternatives: gate.Allows(Feature.DecisionEngine)
                 ? sections.Alternatives ?? Array.Empty<DraftAlternative>()
@@ -682,25 +683,25 @@ public sealed class ChampSelectPollingService : IAsyncDisposable
                 : Array.Empty<DraftExclusion>(),
             OwnershipAvailable: sections.OwnershipAvailable,
             ContextConfidence: sections.ContextConfidence,
-            AllyChampionsKnown: sections.KnownAllies,
-            EnemyChampionsKnown: sections.KnownEnemies,
+            KnownAllies: sections.KnownAllies,
+            KnownEnemies: sections.KnownEnemies,
             PatchVersion: sections.PatchVersion,
             MetaSource: sections.MetaSource,
-            Focused: sections.Focused,
-            FocusedChampionIcon: championIconUrls.GetValueOrDefault(
+            FocusedRecommendation: sections.Focused,
+            FocusedIconUrl: championIconUrls.GetValueOrDefault(
                 currentChampionId, ""),
             ChampionIconUrls: championIconUrls,
-            RuneAdvice: runeAdvice,
-            RuneGrid: runeGrid,
-            SkillOrderAdvice: skillAdvice,
-            SpellAdvice: spellAdvice,
-            PrimarySpellIcon: primarySpellIcon,
-            SecondarySpellIcon: secondarySpellIcon,
-            PregamePlan: pregamePlan,
+            FocusedRunes: runeAdvice,
+            FocusedRuneGrid: runeGrid,
+            FocusedSkills: skillAdvice,
+            FocusedSpells: spellAdvice,
+            SpellPrimaryIconUrl: primarySpellIcon,
+            SpellSecondaryIconUrl: secondarySpellIcon,
+            FocusedPlan: pregamePlan,
             RoleConfidence: roleDecision.Confidence,
             RoleSource: roleDecision.Source,
             LocalChampionLocked: data.LocalChampionLocked,
-            RecommendationQuality: recommendationQuality);
+            AuditIssues: recommendationQuality);
     }
 
     private string ChampionName(int championId) =>
@@ -741,11 +742,11 @@ public sealed class ChampSelectPollingService : IAsyncDisposable
         int total = Math.Max(1, physical + magic);
         double frontline = enemies.Average(value => value.Frontline) / 10.0;
         return new ThreatAnalysis(
-            Physical: physical / (double)total,
-            Magic: magic / (double)total,
-            DurationCc: 0, HealingSustain: 0, Shielding: 0,
-            FrontlineScaling: Math.Clamp(frontline, 0, 1),
-            Burst: 0, Reason: null, Confidence: 0, RuntimeWeight: 0);
+            PhysicalShare: physical / (double)total,
+            MagicShare: magic / (double)total,
+            HealingThreat: 0, CriticalStrikeThreat: 0, AttackSpeedThreat: 0,
+            FrontlineThreat: Math.Clamp(frontline, 0, 1),
+            BurstThreat: 0, MostDangerousEnemy: "", MostDangerousScore: 0);
     }
 
     /// <summary>

@@ -3,25 +3,25 @@ namespace GalriVo.App.Services;
 public sealed class GameModeState
 {
     /// <summary>
-    /// Only a Classic verdict at or above this confidence, with no fallback, switches the state;
-    /// everything else maps to Normal.
+    /// Only a League Classic verdict at or above this confidence, with no fallback, switches the
+    /// state; everything else maps to Modern.
     /// </summary>
     const double MinimumClassicConfidence = 0.98;
 
     public GameVariant Variant { get; private set; }
-    public bool IsClassic => Variant == GameVariant.Classic;
+    public bool IsClassic => Variant == GameVariant.LeagueClassic;
     /// <summary>Any video/coaching the player sees must stop when this changes.</summary>
     public event Action? Changed;
 
     public void Apply(GameModeDetection detection)
     {
-        // Any non-Classic verdict, or a doubtful Classic one, becomes Normal, so coaching stays
+        // Any non-Classic verdict, or a doubtful Classic one, becomes Modern, so coaching stays
         // active unless Classic is certain.
-        bool confident = detection.Variant == GameVariant.Classic && !detection.FallbackUsed
+        bool confident = detection.Variant == GameVariant.LeagueClassic && !detection.FallbackUsed
                          && detection.Confidence >= MinimumClassicConfidence;
-        if (!confident && detection.Variant == GameVariant.Classic)
+        if (!confident && detection.Variant == GameVariant.LeagueClassic)
             Diagnostics.AppLog.Write($"GameModeState: ignoring low-confidence Classic verdict ({detection.Confidence:0.00}, fallback={detection.FallbackUsed}) — {string.Join("; ", detection.Reasons)}");
-        Set(confident ? GameVariant.Classic : GameVariant.Normal);
+        Set(confident ? GameVariant.LeagueClassic : GameVariant.Modern);
     }
 
     public void Set(GameVariant variant)
@@ -33,5 +33,5 @@ public sealed class GameModeState
         Changed?.Invoke();
     }
 
-    public void Reset() => Set(GameVariant.Normal);
+    public void Reset() => Set(GameVariant.Modern);
 }

@@ -37,7 +37,7 @@ public sealed class LiveGamePollingService : IAsyncDisposable
     private readonly MatchupCoach _matchupCoach;
     private readonly ClassicItemRecommender _classicItemRecommender;
     private readonly RoleResolver _roleResolver = new();
-    private readonly RoleStabilizer _roleStabilizer = new(requiredObservations: 5);
+    private readonly RoleStabilizer _roleStabilizer = new(windowSize: 5);
 
     private readonly PostGameHistoryStore _postGameHistory;
     private readonly RecommendationAuditor _recommendationAuditor = new();
@@ -197,8 +197,8 @@ public sealed class LiveGamePollingService : IAsyncDisposable
         _localPlayerMissing = false;
         var summary = LiveGameAdapter.ToSummary(gameData);
         var ownedItems = localGamePlayer.Items.Select(LiveGameAdapter.ToOwnedItem).ToList();
-        // The stabilizer needs 5 observations, and its last role is fed back to the resolver so
-        // the role doesn't flip from tick to tick.
+        // The stabilizer votes over the last 5 observations, and its last role is fed back to the
+        // resolver so the role doesn't flip from tick to tick.
         RoleResolution roleResolution = _roleStabilizer.Update(
             _roleResolver.ResolveLive(localGamePlayer.Position, ownedItems.Select(item => item.Name), _roleStabilizer.LastRole));
         LivePlayerSummary localPlayer = LiveGameAdapter.ToPlayerSummary(localGamePlayer) with
@@ -235,11 +235,11 @@ public sealed class LiveGamePollingService : IAsyncDisposable
             ? coachText
             : string.Join(" · ", new[] { coachText, limitMessage }.Where(value => value.Length > 0));
 
-        // ARAM is routed through its own recommender, never through Summoner's Rift item
-        // coaching.
-        if (modeDetection.Variant == GameVariant.Aram)
+        // League Classic is routed through its own item recommender, never through the modern
+        // item coaching.
+        if (modeDetection.Variant == GameVariant.LeagueClassic)
         {
-            // ARAM is gated by its own feature flag, independent of ItemsOverlay.
+            // The classic product is gated by its own feature flag, independent of ItemsOverlay.
             if (!featureGate.Allows(Feature.AramProduct))
             {
                 RaiseContentUpdated(new LiveGameOverlayContent(Strings.T("licenseManager.trialEndedHeadline"), "", limitMessage, modeDetection.CompactLabel, "", "", ""));
@@ -262,17 +262,17 @@ public sealed class LiveGamePollingService : IAsyncDisposable
                 aramReasons.Add(Strings.T("overlay.classicCuratedFallback"));
             }
             RaiseContentUpdated(new LiveGameOverlayContent(
-                ContentLabel: Strings.T("overlay.classicRecommendationHeading"),
-                ItemName: aramTop.Name,
-                ReasonSummary: string.Join(" · ", aramReasons),
-                ItemScore: $"{aramTop.Score:0}",
-                IconUrl: "",
-                UniversalCoachText: coachText,
-                AlternativesSummary: string.Join(" · ", aramRecommendations.Skip(1).Select(value => $"{value.Name} ({value.Score:0})"))));
+                PrimaryHeading: Strings.T("overlay.classicRecommendationHeading"),
+                Primary: aramTop.Name,
+                PrimaryBody: string.Join(" · ", aramReasons),
+                PrimaryBadge: $"{aramTop.Score:0}",
+                PrimaryIconUrl: "",
+                CoachBody: coachText,
+                AlternativesBody: string.Join(" · ", aramRecommendations.Skip(1).Select(value => $"{value.Name} ({value.Score:0})"))));
             return;
         }
 
-        if (modeDetection.Variant != GameVariant.SummonersRift)
+        if (modeDetection.Variant != GameVariant.Modern)
         {
             string unsupported = Strings.T("overlay.modeHasNoItemCoachYet", modeDetection.DisplayName);
             RaiseContentUpdated(new LiveGameOverlayContent(Strings.T("overlay.recommendationHeading"), "", unsupported, "", "", universalCoachText, ""));
@@ -304,14 +304,14 @@ public sealed class LiveGamePollingService : IAsyncDisposable
             gameData.GameTime,
             gameData.LocalGold);
 
-        RecommendationAuditResult recommendationAudit = _recommendationAuditor.AuditItems(
+        IReadOnlyList<RecommendationIssue> recommendationAudit = _recommendationAuditor.AuditItems(
             roleResolution.Role,
             recommendations.Select(value => value.Name),
             _itemCatalog?.Records.Select(value => value.Name),
             ownedItems.Select(value => value.Name));
         // Only audit issues of severity "error" that have a subject remove a recommendation. Other
         // issues surface only as warning text in the coach line.
-        var blockedSubjects = recommendationAudit.Issues
+        var blockedSubjects = recommendationAudit
             .Where(value => value.Severity == "error" && value.Subject is not null)
             .Select(value => value.Subject!)
             .ToHashSet(StringComparer.OrdinalIgnoreCase);
@@ -323,7 +323,7 @@ public sealed class LiveGamePollingService : IAsyncDisposable
             .ToList();
         string recommendationWarning = string.Join(
             " · ",
-            recommendationAudit.Issues.Select(value => value.Message).Distinct());
+            recommendationAudit.Select(value => value.Message).Distinct());
         if (recommendationWarning.Length > 0)
         {
             coachText = string.Join(" · ", new[] { coachText, recommendationWarning }.Where(value => value.Length > 0));
@@ -337,13 +337,13 @@ public sealed class LiveGamePollingService : IAsyncDisposable
 
         var top = recommendations[0];
         RaiseContentUpdated(new LiveGameOverlayContent(
-            ContentLabel: "RECOMMENDATION",
-            ItemName: top.Name,
-            ReasonSummary: string.Join(" · ", top.Reasons),
-            ItemScore: $"{top.Score:0}",
-            IconUrl: ItemIconUrl(top.ItemId),
-            UniversalCoachText: coachText,
-            AlternativesSummary: string.Join(" · ", recommendations.Skip(1).Select(r => $"{r.Name} ({r.Score:0})"))));
+            PrimaryHeading: Strings.T("overlay.recommendationHeading"),
+            Primary: top.Name,
+            PrimaryBody: string.Join(" · ", top.Reasons),
+            PrimaryBadge: $"{top.Score:0}",
+            PrimaryIconUrl: ItemIconUrl(top.ItemId),
+            CoachBody: coachText,
+            AlternativesBody: string.Join(" · ", recommendations.Skip(1).Select(r => $"{r.Name} ({r.Score:0})"))));
     }
 
     private void RaiseContentUpdated(LiveGameOverlayContent content)
