@@ -156,7 +156,7 @@ public sealed class ClassicItemRecommender
             if (definition is null) continue;
             var available = _repository.ResolveAvailable(definition);
             if (available is null) continue;
-            names.Add(available.Value.DisplayName);
+            names.Add(available.Value.Name);
             // The count is checked after adding, so a limit of zero or less still yields one name
             // when any core item resolves.
             if (names.Count >= limit) break;

@@ -9,19 +9,19 @@ public sealed class PregamePlanner
     /// These sets use the default comparer, so names are case-sensitive and must match exactly, as
     /// in "Vel'Koz". A champion listed in two sets counts for both.
     /// </summary>
-    private static readonly HashSet<string> Engage = new()
+    internal static readonly HashSet<string> Engage = new()
     {
         "Alistar", "Amumu", "Blitzcrank", "Leona", "Malphite", "Nautilus", "Ornn", "Rakan", "Rell", "Sejuani", "Thresh", "Vi", "Wukong"
     };
-    private static readonly HashSet<string> Poke = new()
+    internal static readonly HashSet<string> Poke = new()
     {
         "Caitlyn", "Jayce", "Karma", "Lux", "Varus", "Vel'Koz", "Xerath", "Ziggs", "Zoe"
     };
-    private static readonly HashSet<string> Scaling = new()
+    internal static readonly HashSet<string> Scaling = new()
     {
         "Aurelion Sol", "Jax", "Jinx", "Kassadin", "Kayle", "Kog'Maw", "Nasus", "Senna", "Smolder", "Vayne", "Veigar"
     };
-    private static readonly HashSet<string> Pick = new()
+    internal static readonly HashSet<string> Pick = new()
     {
         "Ahri", "Ashe", "Blitzcrank", "Elise", "Lux", "Morgana", "Nautilus", "Thresh", "Vi"
     };

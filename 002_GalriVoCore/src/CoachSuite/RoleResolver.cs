@@ -1,5 +1,3 @@
-using GalriVo.Core.Build;
-
 namespace GalriVo.Core.CoachSuite;
 
 /// <summary>

@@ -21,7 +21,7 @@ public sealed class DraftSimulator(ChampionProfileRepository profiles, IReadOnly
         ChampionRecommender recommender = new(
             profiles,
             pool,
-            runtimeContext: new DraftRuntimeContext(HasEnemyThreat: enemies.Count > 0));
+            runtimeContext: new DraftRuntimeContext(LaneOpponentKnown: enemies.Count > 0));
         // Allies and enemies are excluded from suggestions. The limit is clamped to 1..10, so 0
         // asks for 1 and 25 for 10.
         HashSet<int> used = [.. allies, .. enemies];

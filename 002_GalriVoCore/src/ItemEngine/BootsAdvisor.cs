@@ -87,7 +87,7 @@ public sealed class BootsAdvisor
                 break;
             case "Berserker's Greaves":
                 if (AttackSpeedArchetypes.Contains(archetype)) { bonus += 13; reasons.Add(GalriVo.Core.Localization.Strings.T("bootsAdvisor.attackSpeedSupportsSustainedDamage")); }
-                if (buildFamily is BuildFamily.Marksman or BuildFamily.AdHybrid or BuildFamily.Hybrid)
+                if (buildFamily is BuildFamily.Crit or BuildFamily.OnHit or BuildFamily.Hybrid)
                 {
                     bonus += 8;
                     reasons.Add(GalriVo.Core.Localization.Strings.T("bootsAdvisor.matchesOffensiveFamily"));
@@ -96,7 +96,7 @@ public sealed class BootsAdvisor
                 break;
             case "Sorcerer's Shoes":
                 if (MagicDamageArchetypes.Contains(archetype)) { bonus += 14; reasons.Add(GalriVo.Core.Localization.Strings.T("bootsAdvisor.magicPenIncreasesPressure")); }
-                if (buildFamily is BuildFamily.ApMage or BuildFamily.ApAssassin)
+                if (buildFamily is BuildFamily.ApBurst or BuildFamily.ApDps)
                 {
                     bonus += 8;
                     reasons.Add(GalriVo.Core.Localization.Strings.T("bootsAdvisor.matchesApFamily"));
@@ -127,7 +127,7 @@ public sealed class BootsAdvisor
                 if (survivalNeed < 0.48) bonus += 4;
                 break;
             case "Gluttonous Greaves":
-                if (archetype is ChampionArchetype.Marksman or ChampionArchetype.DurableCaster or ChampionArchetype.ApBruiser)
+                if (archetype is ChampionArchetype.Marksman or ChampionArchetype.AdBruiser or ChampionArchetype.ApBruiser)
                 {
                     bonus += 8;
                     reasons.Add(GalriVo.Core.Localization.Strings.T("bootsAdvisor.sustainMatchesExtendedFighting"));

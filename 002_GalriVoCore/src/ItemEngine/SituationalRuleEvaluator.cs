@@ -63,8 +63,8 @@ public sealed class SituationalRuleEvaluator
                     false,
                     0,
                     100,
-                    ReasonKeys: null,
-                    PenaltyReasonKeys: [
+                    Reasons: null,
+                    Warnings: [
                         Strings.T("situationalRules.mikaelNotNeeded")
                     ]);
             }
@@ -73,7 +73,7 @@ public sealed class SituationalRuleEvaluator
                 true,
                 18 * threats.CrowdControlThreat,
                 0,
-                ReasonKeys: [
+                Reasons: [
                     Strings.T("situationalRules.ccClearHasRealValue")
                 ]);
         }
@@ -88,39 +88,39 @@ public sealed class SituationalRuleEvaluator
                 false,
                 0,
                 100,
-                ReasonKeys: null,
-                PenaltyReasonKeys: [
+                Reasons: null,
+                Warnings: [
                     Strings.T("situationalRules.notEnoughMagicBurst")
                 ]);
         }
 
-        // Still allowed, but a flat 20 penalty applies in the Core stage unless burst is at least
+        // Still allowed, but a flat 20 penalty applies in the Early stage unless burst is at least
         // 0.72.
         if (item.Name is "Guardian Angel" or "Zhonya's Hourglass" &&
-            stage == BuildStage.Core &&
+            stage == BuildStage.Early &&
             threats.BurstThreat < 0.72)
         {
             return new SituationalDecision(
                 true,
                 0,
                 20,
-                ReasonKeys: null,
-                PenaltyReasonKeys: [
+                Reasons: null,
+                Warnings: [
                     Strings.T("situationalRules.survivalItemTooEarly")
                 ]);
         }
 
-        // Checks every role, not just PrimaryRole. The penalty is 15 in Core and 7 at any other
+        // Checks every role, not just PrimaryRole. The penalty is 15 in Early and 7 at any other
         // stage.
         if (item.Roles.Contains(ItemRole.AntiTank) && threats.FrontlineThreat < 0.25)
         {
-            var penalty = stage == BuildStage.Core ? 15.0 : 7.0;
+            var penalty = stage == BuildStage.Early ? 15.0 : 7.0;
             return new SituationalDecision(
                 true,
                 0,
                 penalty,
-                ReasonKeys: null,
-                PenaltyReasonKeys: [
+                Reasons: null,
+                Warnings: [
                     Strings.T("situationalRules.frontlineNotDemandingAntiTank")
                 ]);
         }
@@ -132,7 +132,7 @@ public sealed class SituationalRuleEvaluator
     }
 
     /// <summary>
-    /// Three bands: below 0.24 rejects, 0.24 to under 0.40 allows with a penalty of 22 in Core or
+    /// Three bands: below 0.24 rejects, 0.24 to under 0.40 allows with a penalty of 22 in Early or
     /// 12 otherwise, and 0.40 or more earns 22 * value. For example, 0.5 gives 11.
     /// </summary>
     private static SituationalDecision AntiHeal(ThreatAnalysis threats, BuildStage stage)
@@ -144,8 +144,8 @@ public sealed class SituationalRuleEvaluator
                 false,
                 0,
                 100,
-                ReasonKeys: null,
-                PenaltyReasonKeys: [
+                Reasons: null,
+                Warnings: [
                     Strings.T("situationalRules.notEnoughHealingForAntiHeal")
                 ]);
         }
@@ -155,9 +155,9 @@ public sealed class SituationalRuleEvaluator
             return new SituationalDecision(
                 true,
                 0,
-                stage == BuildStage.Core ? 22 : 12,
-                ReasonKeys: null,
-                PenaltyReasonKeys: [
+                stage == BuildStage.Early ? 22 : 12,
+                Reasons: null,
+                Warnings: [
                     Strings.T("situationalRules.healingOnlyModerate")
                 ]);
         }
@@ -166,7 +166,7 @@ public sealed class SituationalRuleEvaluator
             true,
             22 * value,
             0,
-            ReasonKeys: [
+            Reasons: [
                 Strings.T("situationalRules.healingJustifiesAntiHeal")
             ]);
     }
@@ -183,8 +183,8 @@ public sealed class SituationalRuleEvaluator
                 false,
                 0,
                 100,
-                ReasonKeys: null,
-                PenaltyReasonKeys: [
+                Reasons: null,
+                Warnings: [
                     Strings.T("situationalRules.notEnoughCritForRanduin")
                 ]);
         }
@@ -194,9 +194,9 @@ public sealed class SituationalRuleEvaluator
             return new SituationalDecision(
                 true,
                 0,
-                stage == BuildStage.Core ? 18 : 9,
-                ReasonKeys: null,
-                PenaltyReasonKeys: [
+                stage == BuildStage.Early ? 18 : 9,
+                Reasons: null,
+                Warnings: [
                     Strings.T("situationalRules.critNotMainProblemYet")
                 ]);
         }
@@ -205,7 +205,7 @@ public sealed class SituationalRuleEvaluator
             true,
             23 * value,
             0,
-            ReasonKeys: [
+            Reasons: [
                 Strings.T("situationalRules.randuinAnswersCrit")
             ]);
     }
@@ -222,8 +222,8 @@ public sealed class SituationalRuleEvaluator
                 false,
                 0,
                 100,
-                ReasonKeys: null,
-                PenaltyReasonKeys: [
+                Reasons: null,
+                Warnings: [
                     Strings.T("situationalRules.notEnoughAttackSpeedForFrozenHeart")
                 ]);
         }
@@ -233,9 +233,9 @@ public sealed class SituationalRuleEvaluator
             return new SituationalDecision(
                 true,
                 0,
-                stage == BuildStage.Core ? 18 : 9,
-                ReasonKeys: null,
-                PenaltyReasonKeys: [
+                stage == BuildStage.Early ? 18 : 9,
+                Reasons: null,
+                Warnings: [
                     Strings.T("situationalRules.attackSpeedNotDominantYet")
                 ]);
         }
@@ -244,7 +244,7 @@ public sealed class SituationalRuleEvaluator
             true,
             23 * value,
             0,
-            ReasonKeys: [
+            Reasons: [
                 Strings.T("situationalRules.frozenHeartAnswersAttackSpeed")
             ]);
     }

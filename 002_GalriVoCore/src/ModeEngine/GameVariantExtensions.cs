@@ -7,7 +7,7 @@ public static class GameVariantExtensions
     /// </summary>
     public static string DisplayName(this GameVariant variant) => variant switch
     {
-        GameVariant.LeagueModern => "League modern",
+        GameVariant.Modern => "League modern",
         GameVariant.LeagueClassic => "League Classic",
         _ => "Mod necunoscut"
     };
