@@ -47,7 +47,7 @@ public sealed class LiveClient : IDisposable
         {
             throw new LiveClientUnavailableException("Live Client API nu este disponibil.");
         }
-        catch (TaskCanceledException ex)
+        catch (TaskCanceledException ex) when (!ct.IsCancellationRequested)
         {
             throw new LiveClientException($"Nu s-au putut citi datele meciului: {ex.Message}", ex);
         }
@@ -126,10 +126,10 @@ public sealed class LiveClient : IDisposable
             GameTime: GetDouble(gameData, "gameTime"),
             GameMode: GetString(gameData, "gameMode") ?? "",
             MapName: GetString(gameData, "mapName") ?? "",
-            ChampionName: championName,
-            ActiveSummonerName: activeName,
-            Level: level,
-            CurrentGold: currentGold,
+            LocalChampionName: championName,
+            LocalSummonerName: activeName,
+            LocalLevel: level,
+            LocalGold: currentGold,
             Players: players,
             Abilities: abilities,
             RawData: rawData);
@@ -214,7 +214,7 @@ public sealed class LiveClient : IDisposable
             IsBot: isBot,
             IsDead: isDead,
             RespawnTimer: respawnTimer,
-            Scores: scores,
+            Score: scores,
             Items: items);
     }
 
