@@ -48,7 +48,7 @@ public static class DeviceIdentity
         // Each disallowed character becomes '-', keeping the length. "My PC.local" becomes
         // "My-PC-local".
         safe = new string(safe.Select(c => char.IsLetterOrDigit(c) || c is '-' or '_' ? c : '-').ToArray());
-        // With the 9-character prefix, separator and 8 hex characters, the name is at most 46
+        // With the 8-character prefix, separator and 8 hex characters, the name is at most 45
         // characters.
         if (safe.Length > 28) safe = safe[..28];
         var fp = DeviceFingerprint();

@@ -58,8 +58,8 @@ public sealed class LicenseManager
             {
                 // Keys the test provider accepts never reach the online provider.
                 var result = await ProviderForKey(trimmed).ActivateAsync(trimmed, ct);
+                _store.Save(result.Record);
                 _record = result.Record;
-                _store.Save(_record);
                 _snapshot = SnapshotFromRecord(_record, result.Message);
             }
             catch (Exception ex) when (ex is LicenseProviderException or IOException)
@@ -109,12 +109,14 @@ public sealed class LicenseManager
                 _snapshot = SnapshotFromRecord(_record, result.Message);
                 return _snapshot;
             }
-            catch (LicenseProviderException ex)
+            catch (Exception ex) when (ex is LicenseProviderException or IOException)
             {
-                // A non-definitive failure keeps Pro while now is at or before GraceUntil,
-                // inclusive. A definitive rejection drops to Free immediately. The record is not
-                // saved in either case, so the next call retries.
-                if (!ex.IsDefinitive && record.GraceUntil is { } grace && now <= grace)
+                // A non-definitive failure (or a store that cannot be written) keeps Pro while now
+                // is at or before GraceUntil, inclusive, unless the record has expired. A definitive
+                // rejection drops to Free immediately. The record is not saved in either case, so
+                // the next call retries.
+                if (ex is not LicenseProviderException { IsDefinitive: true }
+                    && record.GraceUntil is { } grace && now <= grace && !RecordExpired(record))
                 {
                     _snapshot = Stamp(new LicenseSnapshot(
                         LicensePlan.Pro,

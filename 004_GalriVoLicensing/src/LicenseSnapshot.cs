@@ -1,9 +1,3 @@
-using System.Security.Cryptography;
-using System.Text.Json;
-using System.Text.Json.Serialization;
-using GalriVo.Core.Security;
-using Microsoft.Win32;
-
 namespace GalriVo.Licensing;
 
 public sealed record LicenseSnapshot(

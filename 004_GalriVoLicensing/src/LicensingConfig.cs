@@ -20,7 +20,8 @@ public sealed record LicensingConfig(
     int? ProductId = null,
     IReadOnlyList<int>? VariantIds = null,
     int TrialFreeGames = 3,
-    double TrialWindowHours = 24)
+    double TrialWindowHours = 24,
+    string ApiBaseUrl = "https://api.lemonsqueezy.com/")
 {
     public IReadOnlyList<string> TestKeys { get; init; } = TestKeys ?? new[] { "LOLC-PRO-TEST-2026" };
     public IReadOnlyList<int> VariantIds { get; init; } = VariantIds ?? Array.Empty<int>();
@@ -79,9 +80,9 @@ public sealed record LicensingConfig(
         {
             foreach (var v in arr.EnumerateArray())
             {
-                if (v.ValueKind == JsonValueKind.Number)
+                if (v.ValueKind == JsonValueKind.Number && v.TryGetInt32(out var variantId))
                 {
-                    variantIds.Add(v.GetInt32());
+                    variantIds.Add(variantId);
                 }
             }
         }
@@ -100,7 +101,8 @@ public sealed record LicensingConfig(
             ProductId: OptionalInt(ls, "product_id"),
             VariantIds: variantIds,
             TrialFreeGames: Math.Max(0, GetInt(root, "trial_free_games", 3)),
-            TrialWindowHours: Math.Max(0, GetDouble(root, "trial_window_hours", 24)));
+            TrialWindowHours: Math.Max(0, GetDouble(root, "trial_window_hours", 24)),
+            ApiBaseUrl: GetString(ls, "api_base_url", "https://api.lemonsqueezy.com/").Trim());
     }
 
     public static string DefaultConfigPath()
@@ -132,7 +134,8 @@ public sealed record LicensingConfig(
         element.ValueKind == JsonValueKind.Object
         && element.TryGetProperty(property, out var value)
         && value.ValueKind == JsonValueKind.Number
-            ? value.GetInt32()
+        && value.TryGetInt32(out var number)
+            ? number
             : fallback;
 
     private static bool GetBool(JsonElement element, string property, bool fallback) =>
@@ -146,19 +149,19 @@ public sealed record LicensingConfig(
         element.ValueKind == JsonValueKind.Object
         && element.TryGetProperty(property, out var value)
         && value.ValueKind == JsonValueKind.Array
-            ? value.EnumerateArray().Select(v => v.GetString() ?? "").ToList()
+            ? value.EnumerateArray().Select(v => v.ValueKind == JsonValueKind.String ? v.GetString()! : "").ToList()
             : fallback;
 
     private static int? OptionalInt(JsonElement element, string property)
     {
         if (element.ValueKind != JsonValueKind.Object
             || !element.TryGetProperty(property, out var value)
-            || value.ValueKind != JsonValueKind.Number)
+            || value.ValueKind != JsonValueKind.Number
+            || !value.TryGetInt32(out var number))
         {
             return null;
         }
 
-        var number = value.GetInt32();
         return number == 0 ? null : number;
     }
 }
