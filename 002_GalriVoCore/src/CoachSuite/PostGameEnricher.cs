@@ -27,7 +27,8 @@ public sealed class PostGameEnricher
         var official = FindOfficialMatch(history, profile, report.DurationSeconds);
         var gameName = String(profile, "gameName");
         var tagLine = String(profile, "tagLine");
-        var displayName = String(profile, "displayName");
+        // The account payload may lack a display name; the report's own (live client Riot ID) stays then.
+        var displayName = String(profile, "displayName") is { Length: > 0 } accountName ? accountName : report.DisplayName;
         // Without a profile game name, the report name is split at the first '#' only, so a tag
         // containing '#' stays whole.
         if (gameName.Length == 0 && report.DisplayName.Contains('#'))

@@ -31,7 +31,7 @@ public sealed class ModernRuneAdvisor
         if (normalizedChampion.Length == 0)
             throw new ArgumentException(Strings.T("runeAdvisor.championRequired"));
         var normalizedPosition = RunePresets.NormalizePosition(position);
-        var (standard, defensive, aggressive) = RunePresets.TemplatesFor(normalizedChampion, normalizedPosition);
+        var (standard, aggressive, defensive) = RunePresets.TemplatesFor(normalizedChampion, normalizedPosition);
         // The order is standard, defensive, aggressive. Index 0 is the fallback when no page has
         // the chosen variant.
         var materialized = new[] { standard, defensive, aggressive }.Select(Materialize).ToList();
