@@ -1,0 +1,24 @@
+using GalriVo.Core;
+
+namespace GalriVo.Tests.Stores;
+
+/// <summary>
+/// Points GALRIVO_DATA_ROOT at a fresh temp folder for each test. Tests that move the data folder
+/// share the "AppPaths" collection, so they never run in parallel.
+/// </summary>
+[CollectionDefinition("AppPaths", DisableParallelization = true)]
+public sealed class AppPathsCollection;
+
+public abstract class DataRootTest : IDisposable
+{
+    private readonly string _parent = Path.Combine(Path.GetTempPath(), "galrivo-" + Guid.NewGuid().ToString("N"));
+
+    protected DataRootTest() =>
+        Environment.SetEnvironmentVariable("GALRIVO_DATA_ROOT", Path.Combine(_parent, Product.Name));
+
+    public void Dispose()
+    {
+        Environment.SetEnvironmentVariable("GALRIVO_DATA_ROOT", null);
+        if (Directory.Exists(_parent)) Directory.Delete(_parent, recursive: true);
+    }
+}
