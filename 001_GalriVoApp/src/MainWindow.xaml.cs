@@ -106,6 +106,11 @@ public partial class MainWindow : Window
         GeneralRecommendationsHeading.Text = Strings.T("mainWindow.generalRecommendationsHeading");
         OwnedRecommendationsHeading.Text = Strings.T("mainWindow.ownedRecommendationsHeading");
         FocusedChampionHeading.Text = Strings.T("mainWindow.focusedChampionHeading");
+        // The row templates read the feedback captions as dynamic resources, so a language change
+        // reaches every row already shown.
+        Resources["FeedbackHelpfulCaption"] = Strings.T("draftUi.feedbackHelpful");
+        Resources["FeedbackDontPlayCaption"] = Strings.T("draftUi.feedbackDontPlay");
+        Resources["FeedbackNotForMeCaption"] = Strings.T("draftUi.feedbackNotForMe");
         ExplainPatchButton.Content   = Strings.T("patchUi.explainButton");
         PatchSourceButton.Content    = Strings.T("patchUi.officialSource");
         RuneAdviceHeading.Text = Strings.T("draftAdvisor.runesHeading");
@@ -469,7 +474,7 @@ public partial class MainWindow : Window
     /// </summary>
     private async Task RecordRecommendationFeedbackAsync(object sender, string kind)
     {
-        // The row button carries the recommendation it belongs to in its tag, so
+        // The row button carries the champion name of its recommendation in its tag, so
         // the same three handlers serve every row instead of just the focused one.
         if (sender is not Button { Tag: string recommendation })
         {
