@@ -6,6 +6,7 @@ using System.Windows.Threading;
 using GalriVo.App.Diagnostics;
 using GalriVo.Core;
 using GalriVo.Core.Localization;
+using GalriVo.App.Overlay;
 using GalriVo.App.Services;
 
 namespace GalriVo.App;
@@ -79,23 +80,24 @@ public partial class App : Application
 
             if (!File.Exists(settingsPath))
             {
-                return "Ctrl+G";
+                return Hotkeys.Resolve(null).Name;
             }
 
             using var document = JsonDocument.Parse(File.ReadAllText(settingsPath));
 
-            // A missing, non-string or empty Hotkey falls back to the same default as a missing
-            // file or an unreadable or malformed one.
+            // A missing, non-string, empty or unknown Hotkey falls back to the same default as a
+            // missing file or an unreadable or malformed one, so the hint names the key the
+            // running copy registered.
             return document.RootElement.TryGetProperty("Hotkey", out var hotkey) && hotkey.ValueKind == JsonValueKind.String
                 && hotkey.GetString() is { Length: > 0 } value
-                    ? value
-                    : "Ctrl+G";
+                    ? Hotkeys.Resolve(value).Name
+                    : Hotkeys.Resolve(null).Name;
         }
         catch (Exception exception) when (exception is IOException or JsonException)
         {
         }
 
-        return "Ctrl+G";
+        return Hotkeys.Resolve(null).Name;
     }
 
     private static string? ConfiguredLanguage()

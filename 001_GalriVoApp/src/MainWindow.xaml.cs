@@ -62,7 +62,18 @@ public partial class MainWindow : Window
         Closed += OnClosed;
         // Re-check the Pro state whenever the player returns to the window so
         // a purchase completed in the browser flips the badge without a relaunch.
-        Activated += (_, _) => RefreshLicenseBadge();
+        Activated += async (_, _) => await RecheckLicenseAsync();
+    }
+
+    /// <summary>
+    /// Shows the current badge at once, then validates the stored licence. ValidateAsync keeps to
+    /// the configured validation interval, so most activations only re-read the stored record.
+    /// </summary>
+    private async Task RecheckLicenseAsync()
+    {
+        RefreshLicenseBadge();
+        await _runtime.License.ValidateAsync();
+        RefreshLicenseBadge();
     }
 
     private void RequestExit()
