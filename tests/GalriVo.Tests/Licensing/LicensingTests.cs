@@ -29,7 +29,7 @@ public sealed class LicensingTests : IDisposable
         new(Config(configJson), new LicenseStore(LicensePath), new TrialUsageStore(TrialPath));
 
     private static string ServerConfig(string baseUrl) =>
-        $$"""{"provider":"lemonsqueezy","lemon_squeezy":{"store_id":1,"product_id":2,"variant_ids":[3],"api_base_url":"{{baseUrl}}"}}""";
+        $$$"""{"provider":"lemonsqueezy","lemon_squeezy":{"store_id":1,"product_id":2,"variant_ids":[3],"api_base_url":"{{{baseUrl}}}"}}""";
 
     /// <summary>A loopback address where nothing listens.</summary>
     private static string ClosedPortUrl()
