@@ -8,10 +8,11 @@ namespace GalriVo.Data;
 /// </summary>
 public sealed class DataDragonDownloader
 {
-    public const string DefaultBaseUrl = "https://ddragon.leagueoflegends.com/";
+    private const string DefaultBaseUrl = "https://ddragon.leagueoflegends.com/";
     private const string Locale = "en_US";
 
     private readonly HttpClient _http;
+    private readonly Uri _baseAddress;
 
     public DataDragonDownloader(string? baseUrl = null, HttpClient? http = null)
     {
@@ -19,10 +20,8 @@ public sealed class DataDragonDownloader
             ? setting
             : DefaultBaseUrl;
         _http = http ?? new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
-        BaseAddress = new Uri(baseUrl.EndsWith('/') ? baseUrl : baseUrl + "/");
+        _baseAddress = new Uri(baseUrl.EndsWith('/') ? baseUrl : baseUrl + "/");
     }
-
-    public Uri BaseAddress { get; }
 
     public async Task<string> GetLatestVersionAsync(CancellationToken ct = default)
     {
@@ -56,7 +55,7 @@ public sealed class DataDragonDownloader
 
     private async Task<JsonElement> GetJsonAsync(string relative, CancellationToken ct)
     {
-        var url = new Uri(BaseAddress, relative);
+        var url = new Uri(_baseAddress, relative);
         try
         {
             using var response = await _http.GetAsync(url, ct);

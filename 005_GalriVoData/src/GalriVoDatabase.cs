@@ -14,15 +14,14 @@ public sealed class GalriVoDatabase : IChampionRepository
     private const string Columns =
         "champion_id, internal_name, name, title, description, partype, tags, attack, defense, magic, difficulty, image_filename, data_dragon_version";
 
+    private readonly string _path;
     private readonly string _connectionString;
 
     public GalriVoDatabase(string? path = null)
     {
-        Path = path ?? AppPaths.In("galrivo.db");
-        _connectionString = new SqliteConnectionStringBuilder { DataSource = Path, Pooling = false }.ToString();
+        _path = path ?? AppPaths.In("galrivo.db");
+        _connectionString = new SqliteConnectionStringBuilder { DataSource = _path, Pooling = false }.ToString();
     }
-
-    public string Path { get; }
 
     public void Initialize() => Run(connection =>
     {
@@ -117,7 +116,7 @@ public sealed class GalriVoDatabase : IChampionRepository
     {
         try
         {
-            if (createFolder && System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(Path)) is { } folder)
+            if (createFolder && Path.GetDirectoryName(Path.GetFullPath(_path)) is { } folder)
             {
                 Directory.CreateDirectory(folder);
             }
@@ -128,7 +127,7 @@ public sealed class GalriVoDatabase : IChampionRepository
         }
         catch (SqliteException ex)
         {
-            throw new DatabaseException($"Champion database {Path}: {ex.Message}", ex);
+            throw new DatabaseException($"Champion database {_path}: {ex.Message}", ex);
         }
     }
 }

@@ -17,7 +17,10 @@ public sealed class ChampionDataTests(DataDragonFixture fixture)
         var database = new GalriVoDatabase(fixture.NewDatabasePath());
         database.Initialize();
         var champions = new CachedChampionRepository(database);
-        var updater = new DataEngineUpdater(database, new DataDragonDownloader(site.Urls.First()));
+        // The program's downloader takes its address from the setting.
+        Environment.SetEnvironmentVariable("GALRIVO_DDRAGON_URL", site.Urls.First());
+        var updater = new DataEngineUpdater(database, new DataDragonDownloader());
+        Environment.SetEnvironmentVariable("GALRIVO_DDRAGON_URL", null);
 
         var (version, count, _) = await updater.UpdateChampionsAsync(cancellationToken: CancellationToken.None);
         Assert.Empty(champions.GetAllChampions());
@@ -91,14 +94,14 @@ public sealed class ChampionDataTests(DataDragonFixture fixture)
     [Fact]
     public void DatabaseFailuresRaiseDatabaseExceptionAndKeepTheEarlierRoster()
     {
-        var database = new GalriVoDatabase(fixture.NewDatabasePath());
+        var path = fixture.NewDatabasePath();
+        var database = new GalriVoDatabase(path);
         database.Initialize();
         database.ReplaceChampions([Champion(1, "Annie"), Champion(2, "Olaf")]);
 
         Assert.Throws<DatabaseException>(() => database.ReplaceChampions([Champion(3, "Galio"), Champion(3, "Galio")]));
         Assert.Equal(["Annie", "Olaf"], database.GetAllChampions().Select(c => c.Name));
 
-        var folder = Path.GetDirectoryName(database.Path)!;
-        Assert.Throws<DatabaseException>(() => new GalriVoDatabase(folder).Initialize());
+        Assert.Throws<DatabaseException>(() => new GalriVoDatabase(Path.GetDirectoryName(path)).Initialize());
     }
 }

@@ -90,17 +90,30 @@ public sealed class ChampionEngineTests(DataDragonFixture fixture)
     }
 
     [Fact]
-    public void ClassicItemsForTheLocalChampion()
+    public void ClassicItemsFollowTheArchetypeOfTheChampionData()
     {
-        var recommender = new ClassicItemRecommender(fixture.Champions);
-        var local = Player("Garen", "ORDER", "TOP", new LiveItemSummary("Boots of Speed", false, 300));
+        // No curated Classic files ship in Knowledge/ yet, so a small plan is given here. Darius's
+        // Data Dragon tags and grades make him an AD bruiser; an unknown champion would be Hybrid.
+        var folder = Directory.CreateTempSubdirectory("galrivo-classic-").FullName;
+        var items = Path.Combine(folder, "classic_items.json");
+        var builds = Path.Combine(folder, "classic_builds.json");
+        File.WriteAllText(items, """
+            {"items":[{"name":"Black Cleaver","classes":["BRUISER"],"roles":["PHYSICAL_OFFENSE","ARMOR_PENETRATION"]},
+              {"name":"Frozen Mallet","classes":["BRUISER"],"roles":["HEALTH","PHYSICAL_OFFENSE"]},
+              {"name":"Nashor's Tooth","classes":["MAGE"],"roles":["MAGIC_OFFENSE","ATTACK_SPEED"]}]}
+            """);
+        File.WriteAllText(builds, """
+            {"archetype_defaults":{"AD_BRUISER":{"core":["Black Cleaver","Frozen Mallet"]},"HYBRID":{"core":["Nashor's Tooth"]}}}
+            """);
+        var recommender = new ClassicItemRecommender(fixture.Champions, new ClassicItemRepository(items, builds));
+        var local = Player("Darius", "ORDER", "TOP", new LiveItemSummary("Frozen Mallet", false, 3100));
         List<LivePlayerSummary> players = [local, Player("Annie", "CHAOS", "MIDDLE"), Player("Malphite", "CHAOS", "TOP")];
 
         var (threats, recommendations) = recommender.Recommend(local, players, 3);
+        Directory.Delete(folder, recursive: true);
 
         Assert.NotNull(threats);
-        Assert.NotEmpty(recommendations);
-        Assert.All(recommendations, r => Assert.InRange(r.Score, 0.01, 100));
+        Assert.Equal("Black Cleaver", Assert.Single(recommendations).Name);
     }
 
     [Fact]
