@@ -73,7 +73,12 @@ public partial class LicenseWindow : Window
         try
         {
             var snapshot = await action();
-            KeyBox.Clear();
+            // A rejected key stays in the box so the player can correct it.
+            if (snapshot.IsPro)
+            {
+                KeyBox.Clear();
+            }
+
             ShowSnapshot(snapshot);
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or HttpRequestException)
