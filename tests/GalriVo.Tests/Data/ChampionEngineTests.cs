@@ -92,28 +92,19 @@ public sealed class ChampionEngineTests(DataDragonFixture fixture)
     [Fact]
     public void ClassicItemsFollowTheArchetypeOfTheChampionData()
     {
-        // No curated Classic files ship in Knowledge/ yet, so a small plan is given here. Darius's
-        // Data Dragon tags and grades make him an AD bruiser; an unknown champion would be Hybrid.
-        var folder = Directory.CreateTempSubdirectory("galrivo-classic-").FullName;
-        var items = Path.Combine(folder, "classic_items.json");
-        var builds = Path.Combine(folder, "classic_builds.json");
-        File.WriteAllText(items, """
-            {"items":[{"name":"Black Cleaver","classes":["BRUISER"],"roles":["PHYSICAL_OFFENSE","ARMOR_PENETRATION"]},
-              {"name":"Frozen Mallet","classes":["BRUISER"],"roles":["HEALTH","PHYSICAL_OFFENSE"]},
-              {"name":"Nashor's Tooth","classes":["MAGE"],"roles":["MAGIC_OFFENSE","ATTACK_SPEED"]}]}
-            """);
-        File.WriteAllText(builds, """
-            {"archetype_defaults":{"AD_BRUISER":{"core":["Black Cleaver","Frozen Mallet"]},"HYBRID":{"core":["Nashor's Tooth"]}}}
-            """);
-        var recommender = new ClassicItemRecommender(fixture.Champions, new ClassicItemRepository(items, builds));
-        var local = Player("Darius", "ORDER", "TOP", new LiveItemSummary("Frozen Mallet", false, 3100));
+        // As LiveGamePollingService: the shipped Knowledge files, synced with the client's
+        // items.json. Darius's Data Dragon tags and grades make him an AD bruiser.
+        var recommender = new ClassicItemRecommender(fixture.Champions);
+        var matched = recommender.SyncClientCatalog(JsonDocument.Parse("""[{"id":3071,"name":"Black Cleaver"},{"id":1056,"name":"Doran's Ring"}]""").RootElement);
+        var local = Player("Darius", "ORDER", "TOP", new("Mercury's Treads", false, 1200), new("Frozen Mallet", false, 3300));
         List<LivePlayerSummary> players = [local, Player("Annie", "CHAOS", "MIDDLE"), Player("Malphite", "CHAOS", "TOP")];
 
-        var (threats, recommendations) = recommender.Recommend(local, players, 3);
-        Directory.Delete(folder, recursive: true);
+        var (_, recommendations) = recommender.Recommend(local, players, 3);
 
-        Assert.NotNull(threats);
-        Assert.Equal("Black Cleaver", Assert.Single(recommendations).Name);
+        Assert.Equal((1, "client-partial"), (matched, recommender.Repository.CatalogMode));
+        Assert.Equal(["Black Cleaver", "Spirit Visage", "Atma's Impaler"], recommendations.Select(r => r.Name));
+        Assert.Equal((3071, true), (recommendations[0].ItemId, recommendations[0].CatalogConfirmed));
+        Assert.False(recommendations[1].CatalogConfirmed);
     }
 
     [Fact]
