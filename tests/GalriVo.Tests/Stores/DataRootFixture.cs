@@ -1,13 +1,14 @@
 using GalriVo.Core;
+using GalriVo.Tests.Data;
 
 namespace GalriVo.Tests.Stores;
 
 /// <summary>
 /// Points GALRIVO_DATA_ROOT at a fresh temp folder for each test. Tests that move the data folder
-/// share the "AppPaths" collection, so they never run in parallel.
+/// share the "AppPaths" collection, which runs alone, with its own Data Dragon stand-in and database.
 /// </summary>
 [CollectionDefinition("AppPaths", DisableParallelization = true)]
-public sealed class AppPathsCollection;
+public sealed class AppPathsCollection : ICollectionFixture<DataDragonFixture>;
 
 public abstract class DataRootTest : IDisposable
 {
