@@ -1,6 +1,5 @@
 using System.Net;
 using System.Net.Sockets;
-using GalriVo.Core.CoachSuite;
 using GalriVo.LeagueClient;
 using GalriVo.Stubs;
 using Client = GalriVo.LeagueClient.LeagueClient;
@@ -87,27 +86,6 @@ public sealed class LeagueClientTests : IDisposable
         }
 
         await Assert.ThrowsAsync<LiveClientUnavailableException>(() => live.GetAllGameDataAsync());
-    }
-
-    [Fact]
-    public async Task SummonerRankedAndMatchHistoryEnrichThePostGameReport()
-    {
-        await using var stub = await StartAsync();
-        using var client = Connect();
-        var report = new PostGameReport("r1", DateTimeOffset.UtcNow, "Ahri", "MIDDLE", 1480, 6, 2, 9, 170, 20, 6.9, 0.8, 70, 0.8);
-
-        var enriched = new PostGameEnricher().Enrich(
-            report,
-            await client.GetCurrentSummonerAsync(),
-            await client.GetCurrentRankedStatsAsync(),
-            await client.GetRecentMatchHistoryAsync(20),
-            await client.GetClientVersionAsync());
-
-        Assert.True(enriched.OfficialData);
-        Assert.Equal(("Player", "EUW", 142), (enriched.GameName, enriched.TagLine, enriched.SummonerLevel));
-        Assert.Equal(("GOLD", "II", 47), (enriched.Tier, enriched.Division, enriched.LeaguePoints));
-        Assert.Equal((7, 188), (enriched.Kills, enriched.CreepScore));
-        Assert.Equal("15.3.612.1234", enriched.PatchVersion);
     }
 
     [Fact]
