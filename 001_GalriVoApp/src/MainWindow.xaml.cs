@@ -62,7 +62,18 @@ public partial class MainWindow : Window
         Closed += OnClosed;
         // Re-check the Pro state whenever the player returns to the window so
         // a purchase completed in the browser flips the badge without a relaunch.
-        Activated += (_, _) => RefreshLicenseBadge();
+        Activated += async (_, _) => await RecheckLicenseAsync();
+    }
+
+    /// <summary>
+    /// Shows the current badge at once, then validates the stored licence. ValidateAsync keeps to
+    /// the configured validation interval, so most activations only re-read the stored record.
+    /// </summary>
+    private async Task RecheckLicenseAsync()
+    {
+        RefreshLicenseBadge();
+        await _runtime.License.ValidateAsync();
+        RefreshLicenseBadge();
     }
 
     private void RequestExit()
@@ -106,6 +117,11 @@ public partial class MainWindow : Window
         GeneralRecommendationsHeading.Text = Strings.T("mainWindow.generalRecommendationsHeading");
         OwnedRecommendationsHeading.Text = Strings.T("mainWindow.ownedRecommendationsHeading");
         FocusedChampionHeading.Text = Strings.T("mainWindow.focusedChampionHeading");
+        // The row templates read the feedback captions as dynamic resources, so a language change
+        // reaches every row already shown.
+        Resources["FeedbackHelpfulCaption"] = Strings.T("draftUi.feedbackHelpful");
+        Resources["FeedbackDontPlayCaption"] = Strings.T("draftUi.feedbackDontPlay");
+        Resources["FeedbackNotForMeCaption"] = Strings.T("draftUi.feedbackNotForMe");
         ExplainPatchButton.Content   = Strings.T("patchUi.explainButton");
         PatchSourceButton.Content    = Strings.T("patchUi.officialSource");
         RuneAdviceHeading.Text = Strings.T("draftAdvisor.runesHeading");
@@ -469,7 +485,7 @@ public partial class MainWindow : Window
     /// </summary>
     private async Task RecordRecommendationFeedbackAsync(object sender, string kind)
     {
-        // The row button carries the recommendation it belongs to in its tag, so
+        // The row button carries the champion name of its recommendation in its tag, so
         // the same three handlers serve every row instead of just the focused one.
         if (sender is not Button { Tag: string recommendation })
         {
