@@ -47,7 +47,7 @@ public sealed class GameModeDetector
             return new GameModeDetection(
                 forcedVariant,
                 1.0,
-                ["Mod ales manual în data/game_mode_config.json"],
+                ["Mod ales manual în Knowledge/game_mode_config.json"],
                 null,
                 null,
                 false,
