@@ -5,9 +5,10 @@ namespace GalriVo.Data;
 
 /// <summary>
 /// The player's post-game reports, oldest first, in history/post_game_history.json. A record with
-/// the ReportId of a stored one replaces it, and only the newest maximumRecords are kept.
+/// the ReportId of a stored one replaces it, one with the non-empty MatchId of another stored one is
+/// not added, and only the newest maximumRecords are kept.
 /// </summary>
-public sealed class PostGameHistoryStore(int maximumRecords = 500)
+public sealed class PostGameHistoryStore(int maximumRecords = 100)
 {
     private readonly string _path = AppPaths.In("history", "post_game_history.json");
 
@@ -22,7 +23,9 @@ public sealed class PostGameHistoryStore(int maximumRecords = 500)
         {
             var added = reports.ToList();
             var ids = added.Select(value => value.ReportId).ToHashSet(StringComparer.Ordinal);
-            return Newest([.. stored.Where(value => !ids.Contains(value.ReportId)), .. added.DistinctBy(value => value.ReportId)]);
+            var kept = stored.Where(value => !ids.Contains(value.ReportId)).ToList();
+            var matches = kept.Select(value => value.MatchId).Where(id => id.Length > 0).ToHashSet(StringComparer.Ordinal);
+            return Newest([.. kept, .. added.DistinctBy(value => value.ReportId).Where(value => value.MatchId.Length == 0 || matches.Add(value.MatchId))]);
         }, ct);
 
     public Task ClearAsync(CancellationToken ct = default) =>

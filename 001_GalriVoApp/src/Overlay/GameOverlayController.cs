@@ -235,7 +235,7 @@ public sealed class GameOverlayController
         // ToggleEditMode calls this directly, so the foreground and snapshot checks are repeated
         // here.
         if (!_gameForeground || _snapshot is null) return;
-        // Position every card on each visible tick, not only when the rect changes,
+        // Position every card not being dragged on each visible tick, not only when the rect changes,
         // so a card that grew keeps inside the game window.
         ApplyLayout(force: false);
         bool anyContent = false;
@@ -318,6 +318,8 @@ public sealed class GameOverlayController
         bool saved = new FeatureGate(_license.Snapshot).Allows(Feature.OverlayPositioning);
         foreach (var (id, card) in _cards)
         {
+            // A card being dragged stays where the mouse puts it; its drop position is saved.
+            if (card.IsDragging) continue;
             // Saved positions are used only with the positioning licence; otherwise defaults
             // apply, although stored values are kept.
             Point? saved2 = saved ? _layoutStore.Position(rect.Key, id) : null;

@@ -32,6 +32,9 @@ public partial class GameOverlayWindow : Window
     /// </summary>
     public bool ContentAvailable => _contentAvailable;
 
+    /// <summary>True while the mouse moves the card in edit mode (see OnMouseMove).</summary>
+    public bool IsDragging => _editMode && _dragOffset is not null && Mouse.LeftButton == MouseButtonState.Pressed;
+
     /// <summary>
     /// Loads a card's text regions. The primary region (champion/target name)
     /// renders as its own row above the body and is collapsed when empty.

@@ -40,7 +40,7 @@ public sealed class LeagueAccountHistoryService
             .Where(value => value.CompletedAt > resetBefore)
             .ToList();
         // Every refresh appends all surviving matches again; any deduplication depends on the
-        // store, keyed by the "lcu-" match id.
+        // store, keyed by the "lcu-" report id and by the match id.
         await historyStore.AppendRangeAsync(reports, ct);
 
         var solo = FindSoloRank(await rankedTask);

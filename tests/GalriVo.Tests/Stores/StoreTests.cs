@@ -31,6 +31,18 @@ public sealed class StoreTests : DataRootTest
     }
 
     [Fact]
+    public async Task AGameReportedLiveIsNotAddedAgainByTheHistoryImport()
+    {
+        var store = new PostGameHistoryStore();
+        await store.AppendAsync(Report("live-1", 2) with { MatchId = "7001", Strengths = ["coach"] });
+        await store.AppendRangeAsync([Report("lcu-7001", 2) with { MatchId = "7001" }, Report("lcu-7002", 1) with { MatchId = "7002" }]);
+
+        var stored = await store.LoadAsync();
+        Assert.Equal(["live-1", "lcu-7002"], stored.Select(value => value.ReportId));
+        Assert.Equal(["coach"], stored[0].Strengths);
+    }
+
+    [Fact]
     public async Task ACorruptStoreFileReadsAsEmptyAndIsReplacedOnTheNextWrite()
     {
         var path = AppPaths.In("history", "post_game_history.json");
