@@ -1,5 +1,6 @@
 // Stand-in for outside web servers that only hand out files: Data Dragon (versions, champion,
-// item and rune JSON) and the patch-notes site. It serves a folder of files on loopback only.
+// item and rune JSON), the patch-notes site and the app's latest release. It serves a folder of
+// files on loopback only.
 // Run: dotnet run --project stubs/StaticSite -- <folder> <port>
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;

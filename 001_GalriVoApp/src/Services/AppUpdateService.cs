@@ -23,8 +23,11 @@ public sealed record AppUpdateInfo(
 
 public sealed class AppUpdateService
 {
+    // The setting GALRIVO_UPDATE_URL replaces the latest-release address.
     private static readonly Uri LatestRelease = new(
-        "https://api.github.com/repos/example-owner/LolCoach_GitHubReady/releases/latest");
+        Environment.GetEnvironmentVariable("GALRIVO_UPDATE_URL") is { Length: > 0 } setting
+            ? setting
+            : "https://api.github.com/repos/example-owner/LolCoach_GitHubReady/releases/latest");
     private readonly HttpClient _client;
 
     public AppUpdateService(HttpClient? client = null) => _client = client ?? new HttpClient();
