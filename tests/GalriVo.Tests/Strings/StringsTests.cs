@@ -3,10 +3,15 @@ using GalriVo.Core.Localization;
 
 namespace GalriVo.Tests.StringsCatalog;
 
+/// <summary>Switching the process-wide language runs alone, so other tests read one language.</summary>
+[CollectionDefinition("Language", DisableParallelization = true)]
+public sealed class LanguageCollection;
+
+[Collection("Language")]
 public class StringsTests
 {
     [Fact]
-    public void CatalogFormatsArgumentsFallsBackToEnglishAndReturnsUnknownKeys()
+    public void CatalogFormatsArgumentsFollowsTheLanguageAndReturnsUnknownKeys()
     {
         var language = Strings.CurrentLanguage;
         var culture = CultureInfo.CurrentCulture;
@@ -23,8 +28,9 @@ public class StringsTests
             Assert.Contains("42", formatted);
             Assert.DoesNotContain("{", formatted);
 
-            // The catalog holds English only, so German falls back to it.
-            Strings.SetLanguage("de");
+            Strings.SetLanguage("ro");
+            Assert.Equal("Planul gratuit este activ.", Strings.T("licenseManager.freeActive"));
+            Strings.SetLanguage("en");
             Assert.Equal(english, Strings.T("licenseManager.freeActive"));
 
             Assert.Equal("no.such.key", Strings.T("no.such.key"));

@@ -7,7 +7,8 @@ namespace GalriVo.Tests.StringsCatalog;
 
 /// <summary>
 /// Scans the repository's .cs and .xaml sources for Strings.T calls and checks each literal key
-/// against the embedded English catalog, with placeholders {0}..{n-1} for n format arguments.
+/// against the embedded English catalog, with placeholders {0}..{n-1} for n format arguments, and
+/// each key's translations against its English value.
 /// </summary>
 public class StringsUsageTests
 {
@@ -70,7 +71,32 @@ public class StringsUsageTests
         Assert.True(problems.Count == 0, string.Join(Environment.NewLine, problems));
     }
 
-    private static Dictionary<string, string> LoadEnglish()
+    [Fact]
+    public void EveryKeyHasAValueInEachSupportedLanguageWithTheEnglishPlaceholders()
+    {
+        var problems = new List<string>();
+        foreach (var (key, values) in LoadCatalog())
+        {
+            var english = Placeholders(values.GetValueOrDefault("en", ""));
+            foreach (var language in Strings.SupportedLanguages)
+            {
+                if (!values.TryGetValue(language, out var value) || string.IsNullOrWhiteSpace(value))
+                    problems.Add($"'{key}' has no {language} value");
+                else if (!Placeholders(value).SequenceEqual(english))
+                    problems.Add($"'{key}' [{language}] reads '{value}', whose placeholders differ from English");
+            }
+        }
+
+        Assert.True(problems.Count == 0, string.Join(Environment.NewLine, problems));
+    }
+
+    private static List<string> Placeholders(string value) =>
+        Placeholder.Matches(value.Replace("{{", "").Replace("}}", "")).Select(match => match.Value).Order(StringComparer.Ordinal).ToList();
+
+    private static Dictionary<string, string> LoadEnglish() =>
+        LoadCatalog().ToDictionary(entry => entry.Key, entry => entry.Value.GetValueOrDefault("en", ""));
+
+    private static Dictionary<string, Dictionary<string, string>> LoadCatalog()
     {
         var assembly = typeof(Strings).Assembly;
         var name = assembly.GetManifestResourceNames().Single(value => value.EndsWith("strings.json", StringComparison.OrdinalIgnoreCase));
@@ -78,7 +104,7 @@ public class StringsUsageTests
         using var document = JsonDocument.Parse(stream);
         return document.RootElement.EnumerateObject().ToDictionary(
             entry => entry.Name,
-            entry => entry.Value.TryGetProperty("en", out var en) ? en.GetString() ?? "" : "");
+            entry => entry.Value.EnumerateObject().ToDictionary(language => language.Name, language => language.Value.GetString() ?? ""));
     }
 
     private static string RepositoryRoot()
