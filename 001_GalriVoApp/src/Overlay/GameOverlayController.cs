@@ -235,8 +235,8 @@ public sealed class GameOverlayController
         // ToggleEditMode calls this directly, so the foreground and snapshot checks are repeated
         // here.
         if (!_gameForeground || _snapshot is null) return;
-        // Position every card not being dragged on each visible tick, not only when the rect changes,
-        // so a card that grew keeps inside the game window.
+        // Position every card not being dragged on each visible tick, not only when the rect
+        // changes, so a card that grew keeps inside the game window.
         ApplyLayout(force: false);
         bool anyContent = false;
         foreach (var card in _cards.Values)
