@@ -373,7 +373,7 @@ public partial class MainWindow : Window
             _isExiting = true;
             Close();
         }
-        catch (Exception ex) when (ex is HttpRequestException or IOException or InvalidOperationException)
+        catch (Exception ex) when (ex is HttpRequestException or IOException or InvalidDataException or InvalidOperationException)
         {
             MessageBox.Show(this, ex.Message, Strings.T("update.failed"), MessageBoxButton.OK, MessageBoxImage.Error);
             // On failure the button text goes back to the "available" label so the player can try
