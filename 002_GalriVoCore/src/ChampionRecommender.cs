@@ -263,7 +263,8 @@ public sealed class ChampionRecommender
         }
 
         score.Teamfight = knownAllies > 0 ? profile.Teamfight * 0.25 * Math.Min(1.0, knownAllies / 4.0) : 0;
-        if (score.Teamfight >= 6) reasons.Add("Are valoare bună în teamfight");
+        // Teamfight is scored at a quarter of the 0–10 rating, so 1.5 is a rating of 6 with four allies known.
+        if (score.Teamfight >= 1.5) reasons.Add("Are valoare bună în teamfight");
 
         if (knownEnemies >= 2 && enemyEngage >= 6.5)
         {

@@ -132,9 +132,11 @@ public partial class GameOverlayWindow : Window
     protected override void OnMouseMove(MouseEventArgs e)
     {
         if (!_editMode || _dragOffset is null || e.LeftButton != MouseButtonState.Pressed) return;
-        var point = PointToScreen(e.GetPosition(this));
-        Left = point.X - _dragOffset.Value.X;
-        Top = point.Y - _dragOffset.Value.Y;
+        // The move is taken within the card, in the same device-independent units as Left and Top;
+        // PointToScreen would give physical pixels, which differ from them above 100% scaling.
+        var point = e.GetPosition(this);
+        Left += point.X - _dragOffset.Value.X;
+        Top += point.Y - _dragOffset.Value.Y;
     }
 
     protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)

@@ -57,7 +57,7 @@ public sealed class GlobalHotkeyManager : IDisposable
     private static extern nint CallNextHookEx(nint hhk, int nCode, nint wParam, nint lParam);
 
     [DllImport("user32.dll")]
-    private static extern short GetKeyState(int nVirtKey);
+    private static extern short GetAsyncKeyState(int vKey);
 
     [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
     private static extern nint GetModuleHandle(string lpModuleName);
@@ -133,10 +133,11 @@ public sealed class GlobalHotkeyManager : IDisposable
 
     private static bool ModifiersMatch(uint required)
     {
-        // GetKeyState reads the high bit (0x8000) as "currently pressed".
-        bool ctrlDown = (GetKeyState(VK_CONTROL) & 0x8000) != 0;
-        bool altDown = (GetKeyState(VK_MENU) & 0x8000) != 0;
-        bool shiftDown = (GetKeyState(VK_SHIFT) & 0x8000) != 0;
+        // GetAsyncKeyState reads the physical keyboard, which stays current while another
+        // application has the foreground; its high bit (0x8000) means "currently pressed".
+        bool ctrlDown = (GetAsyncKeyState(VK_CONTROL) & 0x8000) != 0;
+        bool altDown = (GetAsyncKeyState(VK_MENU) & 0x8000) != 0;
+        bool shiftDown = (GetAsyncKeyState(VK_SHIFT) & 0x8000) != 0;
 
         // Bits follow the RegisterHotKey MOD_ values: 1 Alt, 2 Ctrl, 4 Shift.
         bool ctrlRequired = (required & 0x0002) != 0;

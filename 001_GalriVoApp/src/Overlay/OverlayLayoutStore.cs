@@ -65,7 +65,7 @@ public sealed class OverlayLayoutStore
                         && cardProp.Value.TryGetProperty("y", out var y))
                     {
                         // GetInt32 throws InvalidOperationException or FormatException for
-                        // non-integer values, which this catch does not cover.
+                        // non-integer values; the catch below turns those into an empty map too.
                         cards[cardProp.Name] = (x.GetInt32(), y.GetInt32());
                     }
                 }
@@ -73,7 +73,7 @@ public sealed class OverlayLayoutStore
                 result[resProp.Name] = cards;
             }
         }
-        catch (Exception ex) when (ex is IOException or JsonException)
+        catch (Exception ex) when (ex is IOException or JsonException or InvalidOperationException or FormatException)
         {
             return new System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, (int, int)>>();
         }

@@ -63,6 +63,7 @@ public sealed class ChampSelectPollingService : IAsyncDisposable
     private readonly FavoriteChampionStore _favoriteStore = new();
     private Task? _loopTask;
     private LeagueClient.LeagueClient? _client;
+    private volatile bool _retryRequested;
     private string? _lastSignature;
     private string? _lastPhase;
     private string _patchVersion = "";
@@ -157,6 +158,18 @@ public sealed class ChampSelectPollingService : IAsyncDisposable
     {
         while (!ct.IsCancellationRequested)
         {
+            // A retry asked for by the window is carried out here, between polls, so the client is
+            // never disposed under a request in flight. Clearing the phase and signature makes the
+            // next poll republish its waiting status or snapshot even if nothing has changed.
+            if (_retryRequested)
+            {
+                _retryRequested = false;
+                _client?.Dispose();
+                _client = null;
+                _lastPhase = null;
+                _lastSignature = null;
+            }
+
             if (_client is null)
             {
                 // Discovery happens only while no client is held, and it retries every
@@ -457,12 +470,8 @@ public sealed class ChampSelectPollingService : IAsyncDisposable
     /// <summary>Forces a reconnect — wired to the window's retry button.</summary>
     public void RetryNow()
     {
-        // Clearing the phase and signature makes the next poll republish its waiting status or
-        // snapshot even if nothing has changed.
-        _client?.Dispose();
-        _client = null;
-        _lastPhase = null;
-        _lastSignature = null;
+        // The polling loop drops the client at its next pass (see RunLoopAsync).
+        _retryRequested = true;
     }
 
     private ChampSelectSnapshot BuildSnapshot(ChampSelectData data)

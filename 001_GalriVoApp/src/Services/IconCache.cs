@@ -12,6 +12,8 @@ public sealed class IconCache
         // as no icon.
         if (remoteUrl.Length == 0) return "";
         var localPath = ResolveLocalPath(remoteUrl);
+        // A path that leaves the cache folder (".." segments or a rooted remainder) gets no icon.
+        if (!localPath.StartsWith(Path.GetFullPath(_root) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase)) return "";
         // An existing file is reused without checking freshness; the cache never expires entries.
         if (File.Exists(localPath)) return localPath;
         try
@@ -41,6 +43,6 @@ public sealed class IconCache
             ? remoteUrl[(markerIndex + marker.Length)..]
             : Path.GetFileName(remoteUrl);
         relative = relative.Replace('/', Path.DirectorySeparatorChar);
-        return Path.Combine(_root, relative);
+        return Path.GetFullPath(Path.Combine(_root, relative));
     }
 }

@@ -316,7 +316,7 @@ public sealed partial class ClassicItemRepository
         {
             // The counter advances for every entry, skipped ones included, so a generated id
             // reflects the entry's place in the array rather than the number of accepted plans.
-            int index = 1;
+            int index = 0;
             foreach (JsonElement raw in championElement.EnumerateArray())
             {
                 index++;

@@ -113,11 +113,16 @@ public static class PatchExplanationBuilder
             return "quality";
         }
 
+        // For cooldowns, costs and similar stats, a lower value is the buff.
+        bool negativeIsBetter = new[] { "cooldown", "recast", "cost", "cast time", "lockout", "timp de reactivare", "coût", "abklingzeit" }
+            .Any(text.Contains);
         string[] values = Regex.Split(technical, @"⇒|=>|→");
         if (values.Length < 2)
         {
             // "removed" and "reduced" are tested before "increased" and "new", so text containing
-            // both kinds counts as a nerf.
+            // both kinds counts as a nerf. A reduced cooldown or cost is a buff, an increased one a nerf.
+            if (negativeIsBetter && (text.Contains("reduced") || text.Contains("increased")))
+                return text.Contains("reduced") ? "buff" : "nerf";
             return text.Contains("removed") || text.Contains("reduced") ? "nerf"
                 : text.Contains("increased") || text.Contains("new") ? "buff" : "adjustment";
         }
@@ -139,9 +144,6 @@ public static class PatchExplanationBuilder
             return "adjustment";
         }
 
-        // For cooldowns, costs and similar stats, a lower value is the buff.
-        bool negativeIsBetter = new[] { "cooldown", "recast", "cost", "cast time", "lockout", "timp de reactivare", "coût", "abklingzeit" }
-            .Any(text.Contains);
         return negativeIsBetter
             ? afterAverage < beforeAverage ? "buff" : "nerf"
             : afterAverage > beforeAverage ? "buff" : "nerf";

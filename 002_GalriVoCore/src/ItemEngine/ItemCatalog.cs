@@ -47,7 +47,7 @@ public sealed class ItemCatalog
     }
 
     /// <summary>name → itemId.</summary>
-    public IReadOnlyDictionary<string, int> ItemIdsByName => _byName.ToDictionary(p => p.Key, p => p.Value.ItemId);
+    public IReadOnlyDictionary<string, int> ItemIdsByName => _byName.ToDictionary(p => p.Key, p => p.Value.ItemId, StringComparer.OrdinalIgnoreCase);
 
     public static ItemCatalog FromDataDragon(JsonElement itemData)
     {

@@ -81,7 +81,7 @@ public sealed record ModeDetectionConfig(
             var parsed = item.ValueKind switch
             {
                 JsonValueKind.String => int.TryParse(item.GetString(), out var n) ? n : (int?)null,
-                JsonValueKind.Number => item.GetInt32(),
+                JsonValueKind.Number => item.TryGetInt32(out var number) ? number : (int?)null,
                 _ => null
             };
             // Non-numeric entries are skipped and duplicates are dropped, keeping first-seen
@@ -99,7 +99,7 @@ public sealed record ModeDetectionConfig(
         // Phrases are trimmed and lowercased to match the lowercased search text. An array that
         // leaves nothing falls back to the defaults, so a file cannot clear the phrase list.
         var result = value.EnumerateArray()
-            .Select(v => (v.GetString() ?? "").Trim().ToLowerInvariant())
+            .Select(v => (v.ValueKind == JsonValueKind.String ? v.GetString()! : "").Trim().ToLowerInvariant())
             .Where(s => s.Length > 0).ToList();
         return result.Count > 0 ? result : fallback;
     }
