@@ -485,7 +485,7 @@ public sealed class ChampSelectPollingService : IAsyncDisposable
             .ToList();
         // GroupBy on CellId tolerates a repeated cell, keeping the first entry instead of throwing
         // from ToDictionary. Cells with no effective champion are left out.
-        Dictionary<int, string> allyRolesByChampion = data.Allies
+        Dictionary<int, string> championNamesByCell = data.Allies
             .Select(player => (player.CellId, ChampionId: EffectiveChampionId(player, data)))
             .Where(entry => entry.ChampionId > 0)
             .GroupBy(entry => entry.CellId)
@@ -497,7 +497,7 @@ public sealed class ChampSelectPollingService : IAsyncDisposable
             roleAssignments,
             data.LocalPlayerCellId,
             _roleStabilizer.LastRole,
-            allyRolesByChampion));
+            championNamesByCell));
         string role = roleDecision.Role;
 
         // Riot marks already locked actions in the session; include them even
