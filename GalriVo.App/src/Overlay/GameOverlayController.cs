@@ -322,10 +322,10 @@ public sealed class GameOverlayController
             if (card.IsDragging) continue;
             // Saved positions are used only with the positioning licence; otherwise defaults
             // apply, although stored values are kept.
-            Point? saved2 = saved ? _layoutStore.Position(rect.Key, id) : null;
+            Point? savedPosition = saved ? _layoutStore.Position(rect.Key, id) : null;
             double nextLeft;
             double nextTop;
-            if (saved2 is { } pos)
+            if (savedPosition is { } pos)
             {
                 // Stored positions are relative to the window's top-left corner, so a moved window
                 // carries its cards along.
