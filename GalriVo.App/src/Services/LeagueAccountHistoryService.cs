@@ -44,10 +44,10 @@ public sealed class LeagueAccountHistoryService
         await historyStore.AppendRangeAsync(reports, ct);
 
         var solo = FindSoloRank(await rankedTask);
-        string fullName = Text(account.Value, "gameName");
+        string gameName = Text(account.Value, "gameName");
         string tag = Text(account.Value, "tagLine");
         // Prefers "name#tag"; falls back to the display name only when gameName is empty.
-        string riotId = fullName.Length > 0 ? fullName + (tag.Length > 0 ? "#" + tag : "") : Text(account.Value, "displayName");
+        string riotId = gameName.Length > 0 ? gameName + (tag.Length > 0 ? "#" + tag : "") : Text(account.Value, "displayName");
         string tier = Text(solo, "tier").ToUpperInvariant();
         string division = Text(solo, "division");
         // Some payloads carry the division as "rank" instead of "division".
