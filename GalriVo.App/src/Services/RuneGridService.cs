@@ -47,18 +47,18 @@ public static class RuneGridBuilder
         // Case-insensitive so names match the catalog regardless of casing; duplicates collapse
         // harmlessly.
         var selectedPrimary = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
-        { page.Keystone, page.PrimaryRunes.Item1, page.PrimaryRunes.Item2, page.PrimaryRunes.Item3 };
+        { page.Keystone, page.PrimaryRunes.Row1, page.PrimaryRunes.Row2, page.PrimaryRunes.Row3 };
         var primaryRows = primary.Rows.Select(row => BuildRow(row, selectedPrimary)).ToList();
 
         var selectedSecondary = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
-        { page.SecondaryRunes.Item1, page.SecondaryRunes.Item2 };
+        { page.SecondaryRunes.FirstRow, page.SecondaryRunes.SecondRow };
         // The first row of a tree is skipped here because a secondary path never offers its
         // keystone row.
         var secondaryRows = secondary.Rows.Skip(1).Select(row => BuildRow(row, selectedSecondary)).ToList();
 
         // Index i of this array pairs with shard row i, so the catalog's shard rows must be in the
         // same order as the page's shards; a null entry selects nothing in its row.
-        string?[] chosenShards = [page.Shards.Item1, page.Shards.Item2, page.Shards.Item3];
+        string?[] chosenShards = [page.Shards.Offense, page.Shards.FlexOrDefense, page.Shards.Defense];
         var shardRows = RuneShardIcons.Rows.Select((row, index) =>
             new RuneGridRow(row.Select(name => new RuneGridSlot(name,
                 RuneShardIcons.IconUrl(name),
