@@ -645,7 +645,6 @@ public sealed class ChampSelectPollingService : IAsyncDisposable
                 value.Severity,
                 value.Code,
                 value.Message)));
-        IReadOnlyList<RecommendationIssue> recommendationQuality = qualityIssues;
         // The pregame plan uses every known ally champion, including the local
         // player's provisional pick, so it reacts immediately to a change.
         List<string> pregameAllyNames = data.Allies
@@ -710,7 +709,7 @@ public sealed class ChampSelectPollingService : IAsyncDisposable
             RoleConfidence: roleDecision.Confidence,
             RoleSource: roleDecision.Source,
             LocalChampionLocked: data.LocalChampionLocked,
-            AuditIssues: recommendationQuality);
+            AuditIssues: qualityIssues);
     }
 
     private string ChampionName(int championId) =>
