@@ -39,9 +39,7 @@ public sealed class LiveClient : IDisposable
         HttpResponseMessage response;
         try
         {
-            var requestUri = BaseUrl + AllGameDataEndpoint;
-
-            response = await _httpClient.GetAsync(requestUri, ct);
+            response = await _httpClient.GetAsync(BaseUrl + AllGameDataEndpoint, ct);
         }
         catch (HttpRequestException)
         {
