@@ -140,7 +140,7 @@ public static class ChampSelect
                 }
                 var actorCellId = GetInt(action, "actorCellId", -1);
                 var championId = GetInt(action, "championId");
-                // Nameless or zero-champion actions are ignored, so a hover with no champion
+                // Other players' and zero-champion actions are ignored, so a hover with no champion
                 // chosen gives 0 rather than a stale id.
                 if (actorCellId != localPlayerCellId || championId <= 0)
                 {
