@@ -26,7 +26,7 @@ public sealed record LicensingConfig(
     public IReadOnlyList<string> TestKeys { get; init; } = TestKeys ?? new[] { "LOLC-PRO-TEST-2026" };
     public IReadOnlyList<int> VariantIds { get; init; } = VariantIds ?? Array.Empty<int>();
 
-    // AC-004/AC-009: Lemon Squeezy parameters are ready when store + product + variants are filled.
+    // Lemon Squeezy parameters are ready when store + product + variants are filled.
     public bool LemonSqueezyReady =>
         Provider.Equals("lemonsqueezy", StringComparison.OrdinalIgnoreCase)
         && StoreId.HasValue

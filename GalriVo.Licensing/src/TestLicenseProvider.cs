@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace GalriVo.Licensing;
 
-/// Offline test provider for AC-009. Simulates success without any network request.
+/// Offline test provider. Simulates success without any network request.
 /// Secrets stay out: the configured keys are public test codes, not production secrets.
 public sealed class TestLicenseProvider : ILicenseProvider
 {
