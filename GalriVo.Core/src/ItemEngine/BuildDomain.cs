@@ -4,7 +4,7 @@ using System.Text.Json.Serialization;
 namespace GalriVo.Core.ItemEngine;
 
 /// <summary>
-/// Thrown nowhere in the code shown here; it is a plain exception that carries only a message.
+/// Thrown by ItemCatalog.FromDataDragon; it is a plain exception that carries only a message.
 /// </summary>
 public sealed class ItemCatalogException(string message) : Exception(message);
 
