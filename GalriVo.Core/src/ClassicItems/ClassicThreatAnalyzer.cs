@@ -107,7 +107,7 @@ public sealed class ClassicThreatAnalyzer
         double crit = 0;
         double attackSpeed = 0;
         double tank = 0;
-        double lethality = 0;
+        double burst = 0;
         double cc = 0;
         string? primary = null;
         double primaryWeight = 0;
@@ -134,7 +134,7 @@ public sealed class ClassicThreatAnalyzer
             healing += HealingWeights.GetValueOrDefault(enemy.ChampionName, 0) * weight;
             crit += CritWeights.GetValueOrDefault(enemy.ChampionName, 0) * weight;
             attackSpeed += AttackSpeedWeights.GetValueOrDefault(enemy.ChampionName, 0) * weight;
-            lethality += BurstWeights.GetValueOrDefault(enemy.ChampionName, 0) * weight;
+            burst += BurstWeights.GetValueOrDefault(enemy.ChampionName, 0) * weight;
             cc += CcWeights.GetValueOrDefault(enemy.ChampionName, 0) * weight;
 
             // Items not in the curated list are ignored. Damage bonuses go into the champion base
@@ -177,7 +177,7 @@ public sealed class ClassicThreatAnalyzer
                 }
                 if (item.Roles.Contains(ClassicItemRole.ArmorPenetration) || item.Roles.Contains(ClassicItemRole.MagicPenetration))
                 {
-                    lethality += 0.15 * weight;
+                    burst += 0.15 * weight;
                 }
             }
 
@@ -201,7 +201,7 @@ public sealed class ClassicThreatAnalyzer
             Clamp(crit / (weightSum * 0.36)),
             Clamp(attackSpeed / (weightSum * 0.40)),
             Clamp(tank / (weightSum * 0.68)),
-            Clamp(lethality / (weightSum * 0.72)),
+            Clamp(burst / (weightSum * 0.72)),
             Clamp(cc / (weightSum * 0.68)),
             primary,
             primaryWeight);
