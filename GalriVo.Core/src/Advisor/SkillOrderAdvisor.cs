@@ -87,9 +87,9 @@ public sealed class SkillOrderAdvisor
                 return key;
         }
 
-        foreach (var key0 in new[] { priority.First, priority.Second, priority.Third })
+        foreach (var priorityKey in new[] { priority.First, priority.Second, priority.Third })
         {
-            var key = key0.ToUpperInvariant();
+            var key = priorityKey.ToUpperInvariant();
             if (CanRankBasic(key, targetLevel, levels))
                 return key;
         }
