@@ -216,7 +216,7 @@ public sealed class GameModeDetector
         // integer wins.
         foreach (var path in paths)
         {
-            var queueId = ToPositiveInt(GetPath(value, path));
+            var queueId = ToNonNegativeInt(GetPath(value, path));
             if (queueId is not null) return queueId;
         }
         return null;
@@ -237,7 +237,7 @@ public sealed class GameModeDetector
         foreach (var (payload, path) in sources)
         {
             if (payload is not { ValueKind: JsonValueKind.Object } value) continue;
-            var mapId = ToPositiveInt(GetPath(value, path));
+            var mapId = ToNonNegativeInt(GetPath(value, path));
             if (mapId is not null) return mapId;
         }
         return null;
@@ -258,7 +258,7 @@ public sealed class GameModeDetector
         return current;
     }
 
-    private static int? ToPositiveInt(JsonElement? value)
+    private static int? ToNonNegativeInt(JsonElement? value)
     {
         if (value is null) return null;
         var parsed = value.Value.ValueKind switch
