@@ -52,7 +52,7 @@ public sealed class ModernRuneAdvisor
             recommended = recommended with
             {
                 Confidence = Math.Min(97, recommended.Confidence + 2),
-                Reasons = (IReadOnlyList<string>)[.. recommended.Reasons, reason]
+                Reasons = [.. recommended.Reasons, reason]
             };
         }
 
