@@ -1,5 +1,3 @@
-using GalriVo.Core.ItemEngine;
-
 namespace GalriVo.Core.ItemEngine;
 
 /// <summary>Stable English codes used as report identifiers; UI strings live elsewhere.</summary>

@@ -1,6 +1,5 @@
 namespace GalriVo.Core.Runes;
 
-using GalriVo;
 using GalriVo.Core.Localization;
 
 /// <summary>Season-agnostic preset rune rules selected by champion and position.</summary>

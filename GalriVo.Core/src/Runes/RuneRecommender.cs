@@ -1,5 +1,3 @@
-using GalriVo.Core.Runes;
-
 namespace GalriVo.Core.Runes;
 
 public enum RuneArchetype
