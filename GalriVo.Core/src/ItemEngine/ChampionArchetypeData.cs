@@ -186,10 +186,10 @@ public sealed class ChampionClassifier
             var adRoles = new HashSet<ItemRole> { ItemRole.PhysicalOffense, ItemRole.AttackSpeed, ItemRole.OnHit, ItemRole.Lethality };
             var apRoles = new HashSet<ItemRole> { ItemRole.MagicOffense, ItemRole.MagicPenetration };
             var frontlineRoles = new HashSet<ItemRole> { ItemRole.Health, ItemRole.Armor, ItemRole.MagicResist, ItemRole.AntiBurst, ItemRole.Peel };
-            var lines = (adFamily.Contains(archetype) && item.Roles.Overlaps(adRoles))
+            var matchesLane = (adFamily.Contains(archetype) && item.Roles.Overlaps(adRoles))
                 || (apFamily.Contains(archetype) && item.Roles.Overlaps(apRoles))
                 || (frontlineFamily.Contains(archetype) && item.Roles.Overlaps(frontlineRoles));
-            if (!lines)
+            if (!matchesLane)
                 return new CompatibilityResult(false, 0, 100, null,
                     Strings.T("championArchetypes.genericNoClearSynergy"));
         }
