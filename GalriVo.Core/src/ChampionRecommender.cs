@@ -360,10 +360,9 @@ public sealed class ChampionRecommender
         var magic = allies.Sum(c => DraftDamageIdentity.Damage(c).Magic);
         var scaling = allies.Sum(c => c.Scaling);
 
-        var needs = new TeamNeeds(
+        return new TeamNeeds(
             Need(frontline, 18), Need(engage, 17), Need(peel, 14), Need(cc, 19),
             DamageNeed(physical, magic), DamageNeed(magic, physical), Need(scaling, 24));
-        return needs;
     }
 
     private static double Need(double current, double target)
