@@ -84,19 +84,19 @@ public sealed class ChampionProfileRepository
         var archetype = RunePresets.Enchanters.Contains(name)
             ? ChampionArchetype.Enchanter
             : _classifier.Classify(champion, champion.PrimaryTag == "Support" ? "SUPPORT" : "");
-        var r = new int[RatingNames.Length];
-        r[0] = champion.Attack;
-        r[1] = champion.Magic;
-        ArchetypeRatings[archetype].CopyTo(r, 2);
-        r[2] = (int)Math.Round((r[2] + champion.Defense) / 2.0, MidpointRounding.AwayFromZero);
-        r[5] += (champion.Difficulty - 5) / 3;
+        var ratings = new int[RatingNames.Length];
+        ratings[0] = champion.Attack;
+        ratings[1] = champion.Magic;
+        ArchetypeRatings[archetype].CopyTo(ratings, 2);
+        ratings[2] = (int)Math.Round((ratings[2] + champion.Defense) / 2.0, MidpointRounding.AwayFromZero);
+        ratings[5] += (champion.Difficulty - 5) / 3;
         // Mana-less champions (energy, fury, none, ...) hold lanes longer.
-        if (champion.Partype.Length > 0 && !champion.Partype.Equals("Mana", StringComparison.OrdinalIgnoreCase)) r[11] += 1;
-        if (RunePresets.Tanks.Contains(name)) r[2] = Math.Max(r[2], 8);
-        if (RunePresets.EngageOpponents.Contains(name) || PregamePlanner.Engage.Contains(name)) r[3] = Math.Max(r[3], 8);
-        if (PregamePlanner.Scaling.Contains(name)) r[6] = Math.Max(r[6], 8);
-        if (RunePresets.Bruisers.Contains(name)) r[8] = Math.Max(r[8], 7);
-        if (PregamePlanner.Pick.Contains(name)) r[9] = Math.Max(r[9], 7);
+        if (champion.Partype.Length > 0 && !champion.Partype.Equals("Mana", StringComparison.OrdinalIgnoreCase)) ratings[11] += 1;
+        if (RunePresets.Tanks.Contains(name)) ratings[2] = Math.Max(ratings[2], 8);
+        if (RunePresets.EngageOpponents.Contains(name) || PregamePlanner.Engage.Contains(name)) ratings[3] = Math.Max(ratings[3], 8);
+        if (PregamePlanner.Scaling.Contains(name)) ratings[6] = Math.Max(ratings[6], 8);
+        if (RunePresets.Bruisers.Contains(name)) ratings[8] = Math.Max(ratings[8], 7);
+        if (PregamePlanner.Pick.Contains(name)) ratings[9] = Math.Max(ratings[9], 7);
 
         IReadOnlyList<string> roles = Array.Empty<string>();
         if ((_knowledge ?? KnowledgeBase.Default).Overrides.TryGetValue(name, out var manual) && manual.ValueKind == JsonValueKind.Object)
@@ -114,12 +114,12 @@ public sealed class ChampionProfileRepository
                     continue;
                 }
                 var index = Array.FindIndex(RatingNames, n => n.Equals(property.Name, StringComparison.OrdinalIgnoreCase));
-                if (index >= 0 && property.Value.ValueKind == JsonValueKind.Number && property.Value.TryGetInt32(out var value)) r[index] = value;
+                if (index >= 0 && property.Value.ValueKind == JsonValueKind.Number && property.Value.TryGetInt32(out var value)) ratings[index] = value;
             }
         }
 
-        for (var i = 0; i < r.Length; i++) r[i] = Math.Clamp(r[i], 0, 10);
+        for (var i = 0; i < ratings.Length; i++) ratings[i] = Math.Clamp(ratings[i], 0, 10);
         return new ChampionProfile(champion.ChampionId, name, roles,
-            r[0], r[1], r[2], r[3], r[4], r[5], r[6], r[7], r[8], r[9], r[10], r[11], r[12], r[13], r[14]);
+            ratings[0], ratings[1], ratings[2], ratings[3], ratings[4], ratings[5], ratings[6], ratings[7], ratings[8], ratings[9], ratings[10], ratings[11], ratings[12], ratings[13], ratings[14]);
     }
 }
