@@ -1,9 +1,3 @@
-using System.IO.Compression;
-using System.Security.Cryptography;
-using System.Text.Json;
-using System.Text.Json.Serialization;
-using GalriVo.Core.Draft;
-
 namespace GalriVo.Core.CoachSuite;
 
 /// <summary>
