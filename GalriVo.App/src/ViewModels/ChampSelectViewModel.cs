@@ -603,7 +603,7 @@ public sealed partial class ChampSelectViewModel : ObservableObject
             RuneTitle = GalriVo.Core.Localization.Strings.T("draftAdvisor.runeTitle", recommended.Title, recommended.Confidence);
             RunePrimary = recommended.PrimaryPath + ": " + recommended.PrimaryLine;
             RuneSecondary = recommended.SecondaryPath + ": " + recommended.SecondaryLine;
-            RuneShards = GalriVo.Core.Localization.Strings.T("draftAdvisor.shards", string.Join(" · ", recommended.Shards.Item1, recommended.Shards.Item2, recommended.Shards.Item3));
+            RuneShards = GalriVo.Core.Localization.Strings.T("draftAdvisor.shards", string.Join(" · ", recommended.Shards.Offense, recommended.Shards.FlexOrDefense, recommended.Shards.Defense));
             RuneReasons = string.Join(" · ", recommended.Reasons);
             RuneWarning = recommended.Warning ?? "";
             HasRuneWarning = recommended.Warning is not null;
