@@ -294,7 +294,7 @@ public sealed class LiveClient : IDisposable
     }
 
     /// <summary>
-    /// Unlike GetDouble, this returns null for a missing, null or non-numeric value, so CurrentGold
+    /// Unlike GetDouble, this returns null for a missing, null or non-numeric value, so LocalGold
     /// can tell "absent" apart from zero.
     /// </summary>
     private static double? GetOptionalDouble(JsonElement element, string property)
