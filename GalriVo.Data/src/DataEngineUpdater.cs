@@ -37,21 +37,21 @@ public sealed class DataEngineUpdater
             var champions = new List<RiotChampion>();
             foreach (var entry in json.GetProperty("data").EnumerateObject())
             {
-                var c = entry.Value;
-                var info = c.GetProperty("info");
+                var champion = entry.Value;
+                var info = champion.GetProperty("info");
                 champions.Add(new RiotChampion(
-                    int.Parse(c.GetProperty("key").GetString()!),
-                    c.GetProperty("id").GetString()!,
-                    c.GetProperty("name").GetString()!,
-                    Text(c, "title"),
-                    Text(c, "blurb"),
-                    Text(c, "partype"),
-                    c.TryGetProperty("tags", out var tags) ? tags.EnumerateArray().Select(t => t.GetString()!).ToList() : [],
+                    int.Parse(champion.GetProperty("key").GetString()!),
+                    champion.GetProperty("id").GetString()!,
+                    champion.GetProperty("name").GetString()!,
+                    Text(champion, "title"),
+                    Text(champion, "blurb"),
+                    Text(champion, "partype"),
+                    champion.TryGetProperty("tags", out var tags) ? tags.EnumerateArray().Select(t => t.GetString()!).ToList() : [],
                     info.GetProperty("attack").GetInt32(),
                     info.GetProperty("defense").GetInt32(),
                     info.GetProperty("magic").GetInt32(),
                     info.GetProperty("difficulty").GetInt32(),
-                    c.GetProperty("image").GetProperty("full").GetString()!,
+                    champion.GetProperty("image").GetProperty("full").GetString()!,
                     version));
             }
             return champions.Count > 0
