@@ -16,7 +16,6 @@ using GalriVo.Core.CoachSuite;
 using GalriVo.Core.Draft;
 using GalriVo.Core.Localization;
 using GalriVo.Data;
-using Strings = GalriVo.Core.Localization.Strings;
 
 namespace GalriVo.App;
 
