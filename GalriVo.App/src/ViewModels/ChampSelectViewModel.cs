@@ -7,7 +7,6 @@ using GalriVo.Core.Runes;
 using GalriVo.Core.Scoring;
 using GalriVo.Data;
 using GalriVo.Core.CoachSuite;
-using GalriVo.LeagueClient;
 using System.Threading.Tasks;
 using System;
 
