@@ -486,11 +486,11 @@ public partial class MainWindow : Window
     {
         // The row button carries the champion name of its recommendation in its tag, so
         // the same three handlers serve every row instead of just the focused one.
-        if (sender is not Button { Tag: string recommendation })
+        if (sender is not Button { Tag: string championName })
         {
             return;
         }
-        await _viewModel.RecordRecommendationFeedbackAsync(recommendation, kind);
+        await _viewModel.RecordRecommendationFeedbackAsync(championName, kind);
     }
 
     private async void OnClosed(object? sender, EventArgs e)
