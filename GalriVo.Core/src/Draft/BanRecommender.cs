@@ -84,13 +84,13 @@ public sealed class BanRecommender
             }
 
             // Only the first three preferred picks count. Each counter adds pressure * 2.2.
-            foreach (var ally in preferredPicks.Take(3))
+            foreach (var pick in preferredPicks.Take(3))
             {
-                if (counterKnowledge.Counters.TryGetValue(ally.Champion.Name, out var counters)
+                if (counterKnowledge.Counters.TryGetValue(pick.Champion.Name, out var counters)
                     && counters.TryGetValue(name, out var pressure))
                 {
                     score += pressure * 2.2;
-                    reasons.Add("Direct threat to " + ally.Champion.Name);
+                    reasons.Add("Direct threat to " + pick.Champion.Name);
                 }
             }
 
