@@ -1,4 +1,3 @@
-using GalriVo.Core;
 using GalriVo.Core.Models;
 using GalriVo.Core.Scoring;
 
