@@ -1,6 +1,5 @@
 using GalriVo.Core.LiveGame;
 using GalriVo.Core.Localization;
-using GalriVo.Core.Models;
 
 namespace GalriVo.Core.Coaching;
 
