@@ -64,8 +64,8 @@ public sealed class ModernRuneAdvisor
         var primaryKeystone = _catalog.Choose(template.Keystones);
         var (firstRowCandidates, secondRowCandidates, thirdRowCandidates) = template.PrimaryRows;
         var primaryRows = (_catalog.Choose(firstRowCandidates), _catalog.Choose(secondRowCandidates), _catalog.Choose(thirdRowCandidates));
-        var (secondarySecondRowCandidates, secondaryThirdRowCandidates) = template.SecondaryRows;
-        var secondaryRows = (_catalog.Choose(secondarySecondRowCandidates), _catalog.Choose(secondaryThirdRowCandidates));
+        var (secondaryFirstRowCandidates, secondarySecondRowCandidates) = template.SecondaryRows;
+        var secondaryRows = (_catalog.Choose(secondaryFirstRowCandidates), _catalog.Choose(secondarySecondRowCandidates));
         // Without a validated catalog every page carries this warning, because rune names come
         // from the presets unchecked.
         var fallbackWarning = _catalog.Validated ? null : Strings.T("runeAdvisor.presetFallbackWarning");
