@@ -179,7 +179,7 @@ public sealed class EmergencyRuleEvaluator
         // In the Early stage every cutoff rises by 0.10; for example, anti-heal needs 0.82 early
         // but 0.72 in Mid or Late.
         var earlyGate = stage == BuildStage.Early ? 0.10 : 0;
-        // This gate also admits Enchanter items, a wider test than ItemRecord.IsDefensive.
+        // This gate also admits Tank and Enchanter items, not only Defensive ones.
         var genericDefensive = item.Classes.Contains(ItemClass.Defensive)
             || item.Classes.Contains(ItemClass.Tank)
             || item.Classes.Contains(ItemClass.Enchanter);
