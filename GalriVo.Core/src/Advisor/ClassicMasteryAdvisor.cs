@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using System.Text.Json;
 using System.IO;
 using GalriVo.Core.ItemEngine;
-using GalriVo.Core.Models;
 
 namespace GalriVo.Core.Advisor;
 

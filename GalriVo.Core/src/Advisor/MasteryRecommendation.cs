@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using System.Text.Json;
-using GalriVo.Core.ItemEngine;
-using GalriVo.Core.Models;
 
 namespace GalriVo.Core.Advisor;
 

@@ -1,6 +1,5 @@
 using System.Text.Json;
 using GalriVo.Core.LiveGame;
-using GalriVo.Core.Models;
 
 namespace GalriVo.Core.ClassicItems;
 

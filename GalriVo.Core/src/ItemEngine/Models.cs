@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using GalriVo.Core.Models;
 
 namespace GalriVo.Core.ItemEngine
 {

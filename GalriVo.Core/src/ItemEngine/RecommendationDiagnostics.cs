@@ -1,5 +1,4 @@
 using System.Text.Json;
-using GalriVo.Core.Models;
 
 namespace GalriVo.Core.ItemEngine;
 

@@ -1,5 +1,3 @@
-using GalriVo.Core.Models;
-
 namespace GalriVo.Core.ItemEngine;
 
 /// <summary>

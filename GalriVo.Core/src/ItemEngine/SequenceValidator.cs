@@ -1,5 +1,4 @@
 using GalriVo.Core.Localization;
-using GalriVo.Core.Models;
 
 namespace GalriVo.Core.ItemEngine;
 

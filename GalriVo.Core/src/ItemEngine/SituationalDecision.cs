@@ -1,6 +1,3 @@
-using GalriVo.Core.Localization;
-using GalriVo.Core.Models;
-
 namespace GalriVo.Core.ItemEngine;
 
 /// <summary>
