@@ -97,8 +97,8 @@ public sealed class LeagueAccountHistoryService
             // Games where the local player or their stats can't be found are skipped rather than
             // reported empty.
             if (participant.ValueKind != JsonValueKind.Object || !participant.TryGetProperty("stats", out var stats)) continue;
-            int champion = Int(participant, "championId");
-            string championName = champions.GetChampion(champion)?.Name ?? $"Champion {champion}";
+            int championId = Int(participant, "championId");
+            string championName = champions.GetChampion(championId)?.Name ?? $"Champion {championId}";
             double duration = Double(game, "gameDuration");
             // Floors the length at one second so per-minute rates never divide by zero; a
             // 30-minute game gives 1800 / 60 = 30.
