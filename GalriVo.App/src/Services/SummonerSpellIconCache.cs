@@ -9,7 +9,7 @@ namespace GalriVo.App.Services;
 public sealed class SummonerSpellIconCache
 {
     private readonly IconCache _cache;
-    private Dictionary<string, string> _localByName = new(StringComparer.OrdinalIgnoreCase);
+    private Dictionary<string, string> _iconUrlByName = new(StringComparer.OrdinalIgnoreCase);
 
     public SummonerSpellIconCache(IconCache cache) => _cache = cache;
 
@@ -30,11 +30,11 @@ public sealed class SummonerSpellIconCache
             .ToDictionary(row => row.name, row => row.Image, StringComparer.OrdinalIgnoreCase);
         // The map is replaced only when at least one spell resolved; otherwise the previous icons
         // stay.
-        if (next.Count > 0) _localByName = next;
+        if (next.Count > 0) _iconUrlByName = next;
     }
 
     /// <summary>
     /// Returns "" before the first successful sync and for unknown names.
     /// </summary>
-    public string IconUrl(string spellName) => _localByName.GetValueOrDefault(spellName, "");
+    public string IconUrl(string spellName) => _iconUrlByName.GetValueOrDefault(spellName, "");
 }
