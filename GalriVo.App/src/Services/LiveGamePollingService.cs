@@ -247,7 +247,7 @@ public sealed class LiveGamePollingService : IAsyncDisposable
             }
 
             await TrySyncClassicCatalogAsync(ct);
-            var (aramProfile, aramRecommendations) = _classicItemRecommender.Recommend(localPlayer, summary.Players, 3);
+            var (aramThreats, aramRecommendations) = _classicItemRecommender.Recommend(localPlayer, summary.Players, 3);
             if (aramRecommendations.Count == 0)
             {
                 RaiseContentUpdated(new LiveGameOverlayContent(Strings.T("overlay.classicRecommendationHeading"), "", Strings.T("overlay.noItemRecommendedNow"), modeDetection.CompactLabel, "", coachText, ""));
