@@ -19,7 +19,7 @@ using System.Text.Json;
 namespace GalriVo.App.Services;
 
 /// <summary>
-/// Polls the League Client Data API every ~2.5s while a match is running, and raises
+/// Polls the Live Client Data API every ~2.5s while a match is running, and raises
 /// <see cref="ContentUpdated"/> with fresh coaching strings each tick.
 /// </summary>
 public sealed class LiveGamePollingService : IAsyncDisposable
