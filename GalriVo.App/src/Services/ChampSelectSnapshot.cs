@@ -11,7 +11,7 @@ namespace GalriVo.App.Services;
 
 /// <summary>
 /// Immutable view of one moment of the pick phase; a new record is built for each refresh rather
-/// than mutated. Everything after AuditIssues' predecessors is optional, so callers that have no
+/// than mutated. Everything after MetaSource is optional, so callers that have no
 /// chosen pick leave the Focused fields, icon URLs and audit list null, and RoleConfidence defaults
 /// to zero with RoleSource null when the role is unknown.
 /// </summary>
