@@ -34,7 +34,7 @@ public sealed class OverlayPreferences
 
     public string Language { get; set; } = "ro";
 
-    /// <summary>Toggles the overlay; matched against <see cref="Hotkeys"/> names (e.g. "F5", "F8", "Ctrl+Shift+C").</summary>
+    /// <summary>Toggles the overlay; matched against <see cref="Hotkeys"/> names (e.g. "F8", "Ctrl+Shift+G").</summary>
     public string Hotkey { get; set; } = "F8";
 
     /// <summary>When on, the overlay stays hidden until the hotkey is pressed.</summary>
