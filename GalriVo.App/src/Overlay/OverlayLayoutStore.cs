@@ -1,6 +1,5 @@
 using System.IO;
 using System.Text.Json;
-using System.Windows.Controls;
 using GalriVo.Core;
 
 namespace GalriVo.App.Overlay;

@@ -1,7 +1,6 @@
 using GalriVo.App.Diagnostics;
 using GalriVo.Core;
 using GalriVo.Core.CoachSuite;
-using GalriVo.Core.Knowledge;
 using GalriVo.Core.Runes;
 using GalriVo.Data;
 using GalriVo.Licensing;

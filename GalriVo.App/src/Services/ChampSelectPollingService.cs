@@ -6,7 +6,6 @@ using GalriVo.Core.ItemEngine;
 using GalriVo.Core.Localization;
 using GalriVo.Core.Models;
 using GalriVo.Core.Runes;
-using GalriVo.Core.Scoring;
 using GalriVo.App.Diagnostics;
 using GalriVo.Data;
 using GalriVo.Licensing;

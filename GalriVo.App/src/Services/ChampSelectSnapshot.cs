@@ -4,8 +4,6 @@ using GalriVo.Core.CoachSuite;
 using GalriVo.Core.Draft;
 using GalriVo.Core.Runes;
 using GalriVo.Core.Scoring;
-using GalriVo.Data;
-using GalriVo.LeagueClient;
 
 namespace GalriVo.App.Services;
 

@@ -7,7 +7,6 @@ using GalriVo.Core.Coaching;
 using GalriVo.Core.ClassicItems;
 using GalriVo.Core.CoachSuite;
 using GalriVo.Core.ItemEngine;
-using GalriVo.Core.Knowledge;
 using GalriVo.Core.LiveGame;
 using GalriVo.Core.Localization;
 using GalriVo.Core.ModeEngine;
