@@ -85,7 +85,7 @@ public sealed class RuneIconCatalog
         foreach (var tree in trees)
         {
             var resolvedRows = tree.Rows
-                .Select(row => (IReadOnlyList<RuneIconOption>)row
+                .Select(row => row
                     .Select(option => new RuneIconOption(option.Name, Resolve(option.Url, localByRemote)))
                     .ToList())
                 .ToList();
